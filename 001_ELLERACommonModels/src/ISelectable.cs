@@ -1,0 +1,6 @@
+namespace ELLERA.Common.Models {
+  public interface ISelectable {
+    string Name { get; }
+    bool IsSelected { get; set; }
+  }
+}

@@ -1,0 +1,7 @@
+namespace ELLERA.Common.Models {
+  public enum MedHistoryFieldTypeEnum {
+    YesNo = 0,
+    Text = 1,
+    Picker = 2,
+  }
+}

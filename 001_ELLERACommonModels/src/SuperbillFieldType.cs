@@ -1,0 +1,11 @@
+namespace ELLERA.Common.Models {
+  public enum SuperbillFieldType {
+    Diagnosis = 0,
+    Procedure = 1,
+    FreeText = 2,
+    PredefinedText = 3,
+    URL = 4,
+    SelectList = 5,
+    Timer = 6,
+  }
+}

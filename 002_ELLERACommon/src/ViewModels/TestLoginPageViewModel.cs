@@ -1,0 +1,36 @@
+using ELLERA.Common.Models.LocalDB;
+using ELLERA.Common.Controls;
+using Xamarin.Forms;
+using ELLERA.Common.Helpers;
+using ELLERA.Common.Leptons;
+using Android.OS;
+
+namespace ELLERA.Common.ViewModels
+{
+    public class TestLoginPageViewModel
+    {
+        bool _IsInAddMode;
+        const bool ENABLE_SHOW_VERSION_IN_LOGIN_MODE = true;
+        bool _IsInShowVersion;
+        bool _IsInLoginMode = true;
+    
+        public TestLoginPageViewModel()
+        {
+        }
+
+        public bool IsInAddMode
+        {
+            get { return _IsInAddMode; }
+        }
+
+        public bool IsInLoginMode
+        {
+            get { return _IsInLoginMode; }
+        }
+      
+        public bool IsInShowVersion
+        {
+            get { return _IsInShowVersion; }
+        }
+    }
+}
