@@ -3,5 +3,8 @@ namespace ELLERA.Common.Models {
     YesNo = 0,
     Text = 1,
     Picker = 2,
+    TextAnswer = Text,
+    Toggle = YesNo,
+    Bool = YesNo,
   }
 }

@@ -7,5 +7,7 @@ namespace ELLERA.Common.Models {
     URL = 4,
     SelectList = 5,
     Timer = 6,
+    CannedText = PredefinedText,
+    Url = URL,
   }
 }

@@ -202,17 +202,17 @@ namespace ELLERA.Common.Helpers
         /// Get a list of APIHost objects that have been saved previously
         /// </summary>
         /// <returns></returns>
-        public IList<ELLERA.Common.Models.APIHost> GetSavedPractices()
+        public IList<Pluto.Core.APIHost> GetSavedPractices()
         {
             // Copies each stored row into the app's APIHost model. If reading fails, the exception
             // is swallowed and the rows copied so far, possibly none, are returned.
-            var returnList = new List<ELLERA.Common.Models.APIHost>();
+            var returnList = new List<Pluto.Core.APIHost>();
             try
             {
                 var foundRows = PlutoDatabase.Singleton.GetAPIHosts();
                 foreach (var foundRow in foundRows)
                 {
-                    returnList.Add(new ELLERA.Common.Models.APIHost()
+                    returnList.Add(new Pluto.Core.APIHost()
                     {
                         APIKey = foundRow.APIKey,
                         CurrentHost = foundRow.CurrentHost,

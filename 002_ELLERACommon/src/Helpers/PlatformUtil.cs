@@ -53,10 +53,10 @@ namespace ELLERA.Common.Helpers
         }
 
         public static global::Common.Controls.ImageButton CreatePictureButton(string picName, int heightRequest, string clickCommand,
-            NamedSize iconFontSize = NamedSize.Small, string text = "  ", double borderWidth = 0, int borderRadius = 10)
+            NamedSize iconFontSize, string text, double borderWidth = 0, int borderRadius = 10)
         {
             // The image is square, and the width adds 10 per text character: with heightRequest 30
-            // and the default two-space text, WidthRequest is 30 + 20 = 50.
+            // and a two-character text, WidthRequest is 30 + 20 = 50.
             var button = new global::Common.Controls.ImageButton()
             {
                 Source = Device.OnPlatform(

@@ -15,6 +15,7 @@ using ELLERA.Common.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Settings = Android.Provider.Settings;
 
 namespace MobileApp
 {

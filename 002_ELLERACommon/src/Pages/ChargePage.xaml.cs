@@ -1,6 +1,5 @@
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Layouts;
-using ELLERA.Common.Responses;
 using ELLERA.Common.Services;
 using ELLERA.Common.ViewModels;
 using ELLERA.Common.Views;
@@ -9,6 +8,7 @@ using Android.Runtime;
 using System;
 using System.Linq;
 using Xamarin.Forms;
+using Color = Xamarin.Forms.Color;
 
 namespace ELLERA.Common.Pages
 {

@@ -1,9 +1,7 @@
 using ELLERA.Common.Helpers;
-using ELLERA.Common.Interface;
 using ELLERA.Common.Models;
 using ELLERA.Common.Pages;
 using ELLERA.Common.Views;
-using ELLERA.Common.WCFMobileService;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Color = Xamarin.Forms.Color;

@@ -1,6 +1,7 @@
 /*
- * Code-behind for an invisible page: both constructors load the XAML, but only the one taking an
- * action hides the navigation bar.
+ * Code-behind for the PIN keypad page: both constructors load the XAML and bind a PinEntryViewModel,
+ * which creates a PIN when given an action and checks one otherwise; only the one taking an action
+ * hides the navigation bar.
  */
 using System;
 using ELLERA.Common.Helpers;
@@ -11,19 +12,21 @@ using Xamarin.Forms.Xaml;
 namespace ELLERA.Common.Pages
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class EmptyPage : BaseContentPage
+    public partial class PinEntryPage : BaseContentPage
     {
 
-        public EmptyPage(Action<bool> createPinAction)
+        public PinEntryPage(Action<bool> createPinAction)
         {
             InitializeComponent();
+            BindingContext = new PinEntryViewModel(createPinAction);
 
             NavigationPage.SetHasNavigationBar(this, false);
         }
 
-        public EmptyPage()
+        public PinEntryPage()
         {
             InitializeComponent();            
+            BindingContext = new PinEntryViewModel(null);
         }
 
         public override void OnPageActivated()

@@ -1,6 +1,7 @@
 using Android.Views;
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
+using APIHost = Pluto.Core.APIHost;
 using ELLERA.Common.ViewModels;
 using ELLERA.Common.Views;
 using Xamarin.Forms;
@@ -10,15 +11,15 @@ using System;
 
 namespace ELLERA.Common.Pages
 {
-    public partial class LoginPage : BaseContentPage
+    public partial class NewLoginPage : BaseContentPage
     {
-        public LoginPage()
+        public NewLoginPage()
         {
             InitializeComponent();
             Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
 
-            BindingContext = new LoginPageViewModel();
-            var ViewModel = BindingContext as LoginPageViewModel;
+            BindingContext = new NewLoginPageViewModel();
+            var ViewModel = BindingContext as NewLoginPageViewModel;
             ViewModel._LoginPage = this;
 
             ViewModel.LoadAppVersion();
@@ -98,7 +99,7 @@ namespace ELLERA.Common.Pages
         /// <summary>
         /// write this method to clear and reload all data for the picker
         /// </summary>
-        public void ClearAndReloadPracticePicker(LoginPageViewModel model, bool bSelectLast)
+        public void ClearAndReloadPracticePicker(NewLoginPageViewModel model, bool bSelectLast)
         {
             if (PracticePicker.Items.Count > 0)
             {

@@ -1,20 +1,14 @@
 #region Usings
 using ELLERA.Common.Services;
 using ELLERA.Common.ViewModels;
-using ELLERA.Common.ViewModels.Base;
-using ELLERA.Common.ViewModels.Signature;
-using ELLERA.Common.ViewModels.Terms;
 using Common.Controls;
 using System;
 using System.Runtime.CompilerServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using ELLERA.Common.Values;
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Extensions;
-using Common.Models;
-using ELLERA.Common.Controls;
 using ELLERA.Common.Models;
 using Color = ELLERA.Common.Helpers.Color;
 

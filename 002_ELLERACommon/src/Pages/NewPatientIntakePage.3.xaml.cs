@@ -1,6 +1,5 @@
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
-using ELLERA.Common.Shared.TabletSettings;
 using ELLERA.Common.ViewModels;
 using Common.Controls;
 using System;

@@ -1,12 +1,10 @@
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
-using ELLERA.Common.Models.DAL;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ELLERA.Common.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class NewPatientIntakePage : BaseContentPage
     {
         enum ControlTypes
@@ -18,5 +16,16 @@ namespace ELLERA.Common.Pages
             SwitchControl = 5,
             None = 6,
         }
+
+        bool bContinueButtonClicked = false;
+        bool medHistoryLoaded = false;
+        bool formInfoLoaded = false;
+        bool InAlert = false;
+        bool Loaded = false;
+        object currentControl;
+        ControlTypes currentControlType = ControlTypes.None;
+        ViewModels.PatientIntakeViewModel.PatientIntakeSection currentPatientIntakeSection;
+        bool autoCapitalizeSetting = false;
+        SystemEnum Sys;
     }
 }

@@ -1,13 +1,10 @@
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
-using ELLERA.Common.Models.PatientIntakeModels;
 using ELLERA.Common.ViewModels;
 using ELLERA.Common.Views;
 using Common.Controls;
-using Common.Models;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using Xamarin.Forms;

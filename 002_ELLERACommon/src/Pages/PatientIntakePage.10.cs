@@ -10,8 +10,6 @@ using System.Windows.Input;
 using System.Net.Mail;
 using Common.Controls;
 using ELLERA.Common.Models;
-using Common.Models;
-using System.Diagnostics;
 
 namespace ELLERA.Common.Pages
 {
@@ -19,7 +17,6 @@ namespace ELLERA.Common.Pages
     {
         #region Member Fields
 
-        enum ControlTypes { ExtendedEntry = 1, BindablePicker = 2, EntryControl = 3, PickerControl = 4, SwitchControl = 5, None = 6 };
 
         #endregion
 
@@ -331,7 +328,7 @@ namespace ELLERA.Common.Pages
             }
             else
             {
-                currentControlType = ControlTypes.None;
+                currentControlType = ControlTypes.Unknown;
             }
         }
 

@@ -6,7 +6,6 @@ using ELLERA.Common.Pages;
 
 using Xamarin.Forms;
 using Common.Controls;
-using ELLERA.Common.Controls;
 using Xamarin.Essentials;
 using CurrentPlatform = Xamarin.Forms.Device;
 

@@ -1,18 +1,9 @@
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
-using ELLERA.Common.Controllers;
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
-using ELLERA.Common.Pages.PatientIntake;
-using ELLERA.Common.Pages.PatientIntake.DocumentsAndForms;
-using ELLERA.Common.Pages.PatientIntake.Employment;
-using ELLERA.Common.Pages.PatientIntake.Guarantor;
-using ELLERA.Common.Pages.PatientIntake.Insurance;
-using ELLERA.Common.Pages.Popups;
 using Common.Controls;
-using Common.Models;
 using Xamarin.Forms;
-using Message = ELLERA.Common.Pages.Popups.Message;
 using ImageButton = Common.Controls.ImageButton;
 
 namespace ELLERA.Common.Pages

@@ -2,6 +2,7 @@ using System.Linq;
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
 using ELLERA.Common.Services;
+using ELLERA.Common.ViewModels;
 using Common.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -76,7 +77,7 @@ namespace ELLERA.Common.Pages
 			label1Answer1.Focused += OnControlReceivedFocus;
 			label1Answer1.Unfocused += OnControlLoseFocus;
 			label1Answer1.TextChanged += OnTextChanged;
-			label1Answer1.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.FirstName), BindingMode.TwoWay));
+			label1Answer1.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.FirstName), BindingMode.TwoWay));
 
 			var label1Answer2Label = new Label
 				                     {
@@ -94,7 +95,7 @@ namespace ELLERA.Common.Pages
 			label1Answer2.Focused += OnControlReceivedFocus;
 			label1Answer2.Unfocused += OnControlLoseFocus;
 			label1Answer2.TextChanged += OnTextChanged;
-			label1Answer2.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.MiddleName), BindingMode.TwoWay));
+			label1Answer2.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.MiddleName), BindingMode.TwoWay));
 
 			var label1Answer3Label = new Label
 				                     {
@@ -112,7 +113,7 @@ namespace ELLERA.Common.Pages
 			label1Answer3.Focused += OnControlReceivedFocus;
 			label1Answer3.Unfocused += OnControlLoseFocus;
 			label1Answer3.TextChanged += OnTextChanged;
-			label1Answer3.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.LastName), BindingMode.TwoWay));
+			label1Answer3.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.LastName), BindingMode.TwoWay));
 
 			RightFrame rightFrame;
 			dataRow.Children.Add(rightFrame = new RightFrame
@@ -180,7 +181,7 @@ namespace ELLERA.Common.Pages
 			addressAnswer1.Focused += OnControlReceivedFocus;
 			addressAnswer1.Unfocused += OnControlLoseFocus;
 			addressAnswer1.TextChanged += OnTextChanged;
-			addressAnswer1.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.Street1), BindingMode.TwoWay));
+			addressAnswer1.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.Street1), BindingMode.TwoWay));
 
 			var addressAnswer2 = new ExtendedEntry
                                  {
@@ -192,7 +193,7 @@ namespace ELLERA.Common.Pages
 			addressAnswer2.Focused += OnControlReceivedFocus;
 			addressAnswer2.Unfocused += OnControlLoseFocus;
 			addressAnswer2.TextChanged += OnTextChanged;
-			addressAnswer2.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.Street2), BindingMode.TwoWay));
+			addressAnswer2.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.Street2), BindingMode.TwoWay));
 
 			var addressAnswer3 = new ExtendedEntry
                                  {
@@ -204,7 +205,7 @@ namespace ELLERA.Common.Pages
 			addressAnswer3.Focused += OnControlReceivedFocus;
 			addressAnswer3.Unfocused += OnControlLoseFocus;
 			addressAnswer3.TextChanged += OnTextChanged;
-			addressAnswer3.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.City), BindingMode.TwoWay));
+			addressAnswer3.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.City), BindingMode.TwoWay));
 
 			var addressAnswer4 = new ExtendedEntry
                                  {
@@ -216,7 +217,7 @@ namespace ELLERA.Common.Pages
 			addressAnswer4.Focused += OnControlReceivedFocus;
 			addressAnswer4.Unfocused += OnControlLoseFocus;
 			addressAnswer4.TextChanged += OnTextChanged;
-			addressAnswer4.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.State), BindingMode.TwoWay));
+			addressAnswer4.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.State), BindingMode.TwoWay));
 
 			var addressAnswer5 = new ExtendedEntry
                                  {
@@ -228,7 +229,7 @@ namespace ELLERA.Common.Pages
 			addressAnswer5.Focused += OnControlReceivedFocus;
 			addressAnswer5.Unfocused += OnControlLoseFocus;
 			addressAnswer5.TextChanged += OnTextChanged;
-			addressAnswer5.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.ZipCode), BindingMode.TwoWay));
+			addressAnswer5.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.ZipCode), BindingMode.TwoWay));
 
 			var addressAnswer6 = new ExtendedEntry
                                  {
@@ -240,7 +241,7 @@ namespace ELLERA.Common.Pages
 			addressAnswer6.Focused += OnControlReceivedFocus;
 			addressAnswer6.Unfocused += OnControlLoseFocus;
 			addressAnswer6.TextChanged += OnTextChanged;
-			addressAnswer6.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.Country), BindingMode.TwoWay));
+			addressAnswer6.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.Country), BindingMode.TwoWay));
 
 			var rightFrame1 = new RightFrame
                                                 {
@@ -321,7 +322,7 @@ namespace ELLERA.Common.Pages
 			phonesAnswer1.Focused += OnControlReceivedFocus;
 			phonesAnswer1.Unfocused += OnControlLoseFocus;
 			phonesAnswer1.TextChanged += OnTextChanged;
-			phonesAnswer1.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.HomePhone), BindingMode.TwoWay));
+			phonesAnswer1.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.HomePhone), BindingMode.TwoWay));
 
 			var phonesAnswer2Label = new Label
 				                     {
@@ -347,7 +348,7 @@ namespace ELLERA.Common.Pages
 			phonesAnswer2.Focused += OnControlReceivedFocus;
 			phonesAnswer2.Unfocused += OnControlLoseFocus;
 			phonesAnswer2.TextChanged += OnTextChanged;
-			phonesAnswer2.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.CellPhone), BindingMode.TwoWay));
+			phonesAnswer2.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.CellPhone), BindingMode.TwoWay));
 
 			var phonesAnswer3Label = new Label
 				                     {
@@ -373,7 +374,7 @@ namespace ELLERA.Common.Pages
 			phonesAnswer3.Focused += OnControlReceivedFocus;
 			phonesAnswer3.Unfocused += OnControlLoseFocus;
 			phonesAnswer3.TextChanged += OnTextChanged;
-			phonesAnswer3.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.WorkPhone), BindingMode.TwoWay));
+			phonesAnswer3.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.WorkPhone), BindingMode.TwoWay));
 
 			RightFrame rightFrame2;
 			phones.Children.Add( rightFrame2 = new RightFrame
@@ -440,7 +441,7 @@ namespace ELLERA.Common.Pages
 			dobAnswer1.Focused += OnControlReceivedFocus;
 			dobAnswer1.Unfocused += OnControlLoseFocus;
 			dobAnswer1.TextChanged += OnTextChanged;
-			dobAnswer1.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.DateOfBirth), BindingMode.TwoWay));
+			dobAnswer1.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.DateOfBirth), BindingMode.TwoWay));
 			dobAnswer1.Keyboard = Keyboard.Default;
 
 			RightFrame rightFrame3;
@@ -504,8 +505,8 @@ namespace ELLERA.Common.Pages
                            };
 			dataRow5.Focused += OnControlReceivedFocus;
 			dataRow5.Unfocused += OnControlLoseFocus;
-			dataRow5.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(SelectedGender), BindingMode.TwoWay));
-			dataRow5.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(GenderList), BindingMode.TwoWay));
+			dataRow5.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(PatientIntakeViewModel.SelectedGender), BindingMode.TwoWay));
+			dataRow5.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(PatientIntakeViewModel.GenderList), BindingMode.TwoWay));
 
 			RightFrame rightFrame4;
 			dataRow4.Children.Add(rightFrame4 = new RightFrame
@@ -571,7 +572,7 @@ namespace ELLERA.Common.Pages
 			ssnAnswer.Focused += OnControlReceivedFocus;
 			ssnAnswer.Unfocused += OnControlLoseFocus;
 			ssnAnswer.TextChanged += OnTextChanged;
-			ssnAnswer.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.SocialSecurityNumber), BindingMode.TwoWay));
+			ssnAnswer.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.SocialSecurityNumber), BindingMode.TwoWay));
 			ssnAnswer.Keyboard = Keyboard.Default;
 
 			RightFrame rightFrame5;
@@ -638,7 +639,7 @@ namespace ELLERA.Common.Pages
 			emailAnswer.Focused += OnControlReceivedFocus;
 			emailAnswer.Unfocused += OnControlLoseFocus;
 			emailAnswer.TextChanged += OnTextChanged;
-			emailAnswer.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.EMail), BindingMode.TwoWay));
+			emailAnswer.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.EMail), BindingMode.TwoWay));
 
 			RightFrame rightFrame6;
 			dataRow6.Children.Add(rightFrame6 = new RightFrame
@@ -699,8 +700,8 @@ namespace ELLERA.Common.Pages
                            };
 			relationshipAnswer.Focused += OnControlReceivedFocus;
 			relationshipAnswer.Unfocused += OnControlLoseFocus;
-			relationshipAnswer.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(SelectedMaritalStatus), BindingMode.TwoWay));
-			relationshipAnswer.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(MaritalStatusList), BindingMode.TwoWay));
+			relationshipAnswer.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(PatientIntakeViewModel.SelectedMaritalStatus), BindingMode.TwoWay));
+			relationshipAnswer.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(PatientIntakeViewModel.MaritalStatusList), BindingMode.TwoWay));
 
 			RightFrame rightFrame7;
 			dataRow7.Children.Add(rightFrame7 = new RightFrame
@@ -761,8 +762,8 @@ namespace ELLERA.Common.Pages
                             };
 			ethnicityAnswer.Focused += OnControlReceivedFocus;
 			ethnicityAnswer.Unfocused += OnControlLoseFocus;
-			ethnicityAnswer.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(SelectedEthnicity), BindingMode.TwoWay));
-			ethnicityAnswer.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(EthnicityList), BindingMode.TwoWay));
+			ethnicityAnswer.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(PatientIntakeViewModel.SelectedEthnicity), BindingMode.TwoWay));
+			ethnicityAnswer.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(PatientIntakeViewModel.EthnicityList), BindingMode.TwoWay));
 
 			RightFrame rightFrame10;
 			dataRow10.Children.Add(rightFrame10 = new RightFrame
@@ -825,8 +826,8 @@ namespace ELLERA.Common.Pages
                             };
 			raceAnswer1.Focused += OnControlReceivedFocus;
 			raceAnswer1.Unfocused += OnControlLoseFocus;
-			raceAnswer1.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(SelectedRace1), BindingMode.TwoWay));
-			raceAnswer1.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(RaceList), BindingMode.TwoWay));
+			raceAnswer1.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(PatientIntakeViewModel.SelectedRace1), BindingMode.TwoWay));
+			raceAnswer1.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(PatientIntakeViewModel.RaceList), BindingMode.TwoWay));
 
 			var dataRow11Label2 = new BindablePicker
                                   {
@@ -837,8 +838,8 @@ namespace ELLERA.Common.Pages
                                   };
 			dataRow11Label2.Focused += OnControlReceivedFocus;
 			dataRow11Label2.Unfocused += OnControlLoseFocus;
-			dataRow11Label2.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(SelectedRace2), BindingMode.TwoWay));
-			dataRow11Label2.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(RaceList), BindingMode.TwoWay));
+			dataRow11Label2.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(PatientIntakeViewModel.SelectedRace2), BindingMode.TwoWay));
+			dataRow11Label2.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(PatientIntakeViewModel.RaceList), BindingMode.TwoWay));
 
 			RightFrame rightFrame11;
 			dataRow11.Children.Add(rightFrame11 = new RightFrame
@@ -900,8 +901,8 @@ namespace ELLERA.Common.Pages
                                  };
 			languageAnswer.Focused += OnControlReceivedFocus;
 			languageAnswer.Unfocused += OnControlLoseFocus;
-			languageAnswer.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(SelectedLanguage), BindingMode.TwoWay));
-			languageAnswer.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(LanguageList), BindingMode.TwoWay));
+			languageAnswer.SetBinding(BindablePicker.SelectedItemProperty, new Binding(nameof(PatientIntakeViewModel.SelectedLanguage), BindingMode.TwoWay));
+			languageAnswer.SetBinding(BindablePicker.ItemsSourceProperty, new Binding(nameof(PatientIntakeViewModel.LanguageList), BindingMode.TwoWay));
 
 			RightFrame rightFrame12;
 			dataRow12.Children.Add(rightFrame12 = new RightFrame
@@ -964,7 +965,7 @@ namespace ELLERA.Common.Pages
 			referredByAnswer.Focused += OnControlReceivedFocus;
 			referredByAnswer.Unfocused += OnControlLoseFocus;
 			referredByAnswer.TextChanged += OnTextChanged;
-			referredByAnswer.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.ReferringProvider), BindingMode.TwoWay));
+			referredByAnswer.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.ReferringProvider), BindingMode.TwoWay));
 
 			RightFrame rightFrame13;
 			dataRow13.Children.Add(rightFrame13 = new RightFrame
@@ -1027,7 +1028,7 @@ namespace ELLERA.Common.Pages
 			heardAboutAnswer.Focused += OnControlReceivedFocus;
 			heardAboutAnswer.Unfocused += OnControlLoseFocus;
 			heardAboutAnswer.TextChanged += OnTextChanged;
-			heardAboutAnswer.SetBinding(Entry.TextProperty, new Binding(nameof(SelectedPatient) + "." + nameof(PatientCase.ReferralSource), BindingMode.TwoWay));
+			heardAboutAnswer.SetBinding(Entry.TextProperty, new Binding(nameof(PatientIntakeViewModel.SelectedPatient) + "." + nameof(PatientCase.ReferralSource), BindingMode.TwoWay));
 
 			RightFrame rightFrame14;
 			dataRow14.Children.Add(rightFrame14 = new RightFrame

@@ -4,7 +4,6 @@ using Common.Controls;
 using ELLERA.Common.Models;
 using ELLERA.Common.Helpers;
 using Xamarin.Essentials;
-using ELLERA.Common.BLL;
 using System.Windows.Input;
 
 namespace ELLERA.Common.Pages {

@@ -1,10 +1,7 @@
-using FormsControls.Base;
 using Xamarin.Forms;
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
-using ELLERA.Common.Controls;
 using ELLERA.Common.ValueConverters;
-using ELLERA.Common.Constants;
 using Common.Controls;
 using Color = Xamarin.Forms.Color;
 

@@ -2,7 +2,6 @@ namespace ELLERA.Common.Pages
 {
     using System;
     using ELLERA.Common.Helpers;
-    using ELLERA.Common.Interfaces;
     using ELLERA.Common.ViewModels;
     using ELLERA.Common.Models;
     using global::Common.Controls;

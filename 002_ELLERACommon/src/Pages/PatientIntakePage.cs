@@ -1,14 +1,10 @@
 using System;
-using System.Diagnostics;
 using Xamarin.Forms;
 using Common.Controls;
-using ELLERA.Common.Controls;
-using ELLERA.Common.Core.Interfaces;
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
 using ELLERA.Common.ViewModels;
 using ELLERA.Common.Views;
-using ELLERA.Common.Core.Structures;
 using ImageButton = Common.Controls.ImageButton;
 
 namespace ELLERA.Common.Pages

@@ -47,8 +47,9 @@ namespace ELLERA.Common.Services
 		/// dictionary itself, because socket events arrive on other threads.
 		/// </summary>
 		private Dictionary<long, Action<FhMessage>> PendingRequests = new Dictionary<long, Action<FhMessage>>();
-		const string CLOUD_URL = "wss://cloud.example/mobile";
-		const string STAGING_URL = "wss://staging.example/mobile";
+		// The environment variables ELLERA_CLOUD_URL and ELLERA_STAGING_URL point the endpoints elsewhere.
+		static string CLOUD_URL => Environment.GetEnvironmentVariable("ELLERA_CLOUD_URL") ?? "wss://cloud.example/mobile";
+		static string STAGING_URL => Environment.GetEnvironmentVariable("ELLERA_STAGING_URL") ?? "wss://staging.example/mobile";
 
 		/// <summary>
 		/// Single wait limit used for the open handshake, for each reply and for the close
@@ -67,12 +68,12 @@ namespace ELLERA.Common.Services
 		string Id1 = null, _Id2 = null;
 
 		/// <summary>
-		/// Id2 is stored only as passed through PlutoDatabase.Fry with true. The getter applies Fry
-		/// again to the stored value.
+		/// Id2 is stored only as passed through PlutoDatabase.Fry with true. The getter reverses it
+		/// with Fry and false.
 		/// </summary>
 		string Id2
 		{
-			get { return PlutoDatabase.Fry(_Id2); }
+			get { return PlutoDatabase.Fry(_Id2, false); }
 			set { _Id2 = PlutoDatabase.Fry(value, true); }
 		}
 
@@ -842,6 +843,11 @@ namespace ELLERA.Common.Services
 			if (res.ErrCode != null)
 				return new DataServiceResult<Tuple<bool, string>>(res.ErrCode, res.ErrMessage);
 			return new DataServiceResult<Tuple<bool, string>>(new Tuple<bool, string>(res.GetArg<bool>(0), res.GetArg<string>(1)));
+		}
+
+		public Task<DataServiceResult<bool>> DeleteSuperbillTemplateAsync(string name)
+		{
+			return Try<bool>("MOBILE.DELETE.SUPERBILL.TEMPLATE", name);
 		}
 
 		public Task<DataServiceResult<bool>> PostBillingAsync(BillingPost info)

@@ -9,6 +9,7 @@ using Xamarin.Forms;
 using ELLERA.Common.Services;
 using ELLERA.Common.Models;
 using ELLERA.Common.Helpers;
+using Color = Xamarin.Forms.Color;
 
 namespace ELLERA.Common.ViewModels
 {
@@ -201,7 +202,7 @@ namespace ELLERA.Common.ViewModels
                                 if (Appointment.IsRepeating)
                                 {
                                     await MessageBoxAsync("Unable to Save Changes", "Repeat Appointments cannot be modified from mobile.\r\n\r\n Opened for viewing only.", "OK");
-                                    this.OnPropertyChanged("CanExecuteSaveAppointmentCommand");
+                                    ((Command)SaveAppointmentCommand).ChangeCanExecute();
                                 }
                                 else
                                 {

@@ -5,11 +5,11 @@ using System.Linq;
 using System.Windows.Input;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using Common.Models;
 using ELLERA.Common.Models;
 using ELLERA.Common.Services;
 using ELLERA.Common.Pages;
 using ELLERA.Common.Helpers;
+using Color = Xamarin.Forms.Color;
 
 namespace ELLERA.Common.ViewModels
 {

@@ -226,11 +226,11 @@ namespace ELLERA.Common.ViewModels
         protected void InitializeTestData()
         {
             this.ChargeSections = new ObservableCollection<ChargeSectionViewModel>();
-            ChargeSections.Add(new ChargeSectionViewModel(_isSettingMode, null) { Header = "Office Visit (New)" });
-            ChargeSections.Add(new ChargeSectionViewModel(_isSettingMode, null) { Header = "Discharge Instructions" });
-            ChargeSections.Add(new ChargeSectionViewModel(_isSettingMode, null) { Header = "Office Visit Dx Codes" });
-            ChargeSections.Add(new ChargeSectionViewModel(_isSettingMode, null) { Header = "Scratch Pad" });
-            ChargeSections.Add(new ChargeSectionViewModel(_isSettingMode, null) { Header = "New Section Name" });
+            ChargeSections.Add(new ChargeSectionViewModel(_isSettingMode, (SuperbillSection)null) { Header = "Office Visit (New)" });
+            ChargeSections.Add(new ChargeSectionViewModel(_isSettingMode, (SuperbillSection)null) { Header = "Discharge Instructions" });
+            ChargeSections.Add(new ChargeSectionViewModel(_isSettingMode, (SuperbillSection)null) { Header = "Office Visit Dx Codes" });
+            ChargeSections.Add(new ChargeSectionViewModel(_isSettingMode, (SuperbillSection)null) { Header = "Scratch Pad" });
+            ChargeSections.Add(new ChargeSectionViewModel(_isSettingMode, (SuperbillSection)null) { Header = "New Section Name" });
         }
 
         private bool CanExecuteBackToMainPageCommand()

@@ -965,9 +965,9 @@ namespace ELLERA.Common.ViewModels
             {
 
 				CaseListDialogViewModel = new DialogSimpleListCaseViewModel<CaseInfo>(
-					dialogTitle: "Case",
-					itemList: this._cases,
-					completed: (completed, selectedItem) =>
+					title: "Case",
+					items: this._cases,
+					selectedItemCallback: (completed, selectedItem) =>
 					{
 						if (completed)
 						{
@@ -987,7 +987,7 @@ namespace ELLERA.Common.ViewModels
 							}
 						}
 					},
-					selectedItemEvaluator: currentItemList =>
+					setDefaultDelegate: currentItemList =>
 					 {
 						 if (SelectedCaseInfo == null)
 						 {
@@ -1064,7 +1064,7 @@ namespace ELLERA.Common.ViewModels
 						if (detailResult.IsError)
 						{
 							AlertExceptionMessage = detailResult.ErrorMsg;
-							MessagingCenter.Send(this, "DisplayExceptionAlert");
+							MessagingCenter.Send<BaseViewModel>(this, "DisplayExceptionAlert");
 						}
 
 						var patientDetail = detailResult.Object;

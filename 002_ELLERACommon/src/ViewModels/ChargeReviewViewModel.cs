@@ -182,6 +182,10 @@ namespace ELLERA.Common.ViewModels
 
         public ICommand ChangeProviderCommand { protected set; get; }
 
+        public ICommand SelectFacilityCommand => ChangeFacilityCommand;
+
+        public ICommand SelectProviderCommand => ChangeProviderCommand;
+
         public ICommand SelectCaseCommand { protected set; get; }
 
         public ObservableCollection<ChargeReviewSectionViewModel> ChargeReviewSections
@@ -524,16 +528,16 @@ namespace ELLERA.Common.ViewModels
             var procedureCodes = ChargeReviewSections.Where(chargeReviewSection => IsProcedureReviewSection(chargeReviewSection))
                 .Select(chargeReviewSection =>
                 {
-                    var codeModifier1 = chargeReviewSection.ChargeReviewSectionFields.First(o =>
+                    var codeModifier1 = chargeReviewSection.ChargeReviewSectionFields.FirstOrDefault(o =>
                             o.FieldType == ChargeReviewSectionFieldType.ProcedureModifier1);
 
-                    var codeModifier2 = chargeReviewSection.ChargeReviewSectionFields.First(o =>
+                    var codeModifier2 = chargeReviewSection.ChargeReviewSectionFields.FirstOrDefault(o =>
                             o.FieldType == ChargeReviewSectionFieldType.ProcedureModifier2);
 
-                    var codeModifier3 = chargeReviewSection.ChargeReviewSectionFields.First(o =>
+                    var codeModifier3 = chargeReviewSection.ChargeReviewSectionFields.FirstOrDefault(o =>
                             o.FieldType == ChargeReviewSectionFieldType.ProcedureModifier3);
 
-                    var codeModifier4 = chargeReviewSection.ChargeReviewSectionFields.First(o =>
+                    var codeModifier4 = chargeReviewSection.ChargeReviewSectionFields.FirstOrDefault(o =>
                             o.FieldType == ChargeReviewSectionFieldType.ProcedureModifier4);
 
                     var unitsString = chargeReviewSection.ChargeReviewSectionFields.First(o =>
@@ -784,7 +788,11 @@ namespace ELLERA.Common.ViewModels
 
             if (validationErrors.Count() == 0)
             {
-                await SubmitBillingPostAsync(billingPost);
+                if (!await SubmitBillingPostAsync(billingPost))
+                {
+                    IsViewModelBusy = false;
+                    return;
+                }
                 await CloseChargeEntryPopupsAsync();
 
                 MessagingCenter.Send(this as BaseViewModel, "UnsubscribeToEvents");
@@ -809,15 +817,19 @@ namespace ELLERA.Common.ViewModels
             CreateMenuOptionsViewModel();
         }
 
-        private async Task SubmitBillingPostAsync(BillingPost billingPost)
+        private async Task<bool> SubmitBillingPostAsync(BillingPost billingPost)
         {
             var success = await SubmitCharge(billingPost);
-            MessagingCenter.Send(this as BaseViewModel, "RefreshAppointmentList");
+            if (success)
+                MessagingCenter.Send(this as BaseViewModel, "RefreshAppointmentList");
+            return success;
         }
 
         private async Task<bool> SubmitCharge(BillingPost billingPost)
         {
             var billingPostResult = await XFApp.dsProvider.PostBillingAsync(billingPost);
+            if (billingPostResult.IsError)
+                await MessageBoxAsync("Charge Submission Failed", billingPostResult.ErrorMsg, "OK");
             return billingPostResult.Object;
         }
 

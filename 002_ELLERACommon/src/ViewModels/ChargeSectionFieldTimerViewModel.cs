@@ -1,6 +1,4 @@
-using ELLERA.Common.Controls;
 using ELLERA.Common.Models;
-using Calendar.Models;
 using System;
 using System.Timers;
 using Xamarin.Forms;

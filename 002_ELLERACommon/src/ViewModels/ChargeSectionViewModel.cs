@@ -1,5 +1,4 @@
 #region --- Using Statements ---
-using ELLERA.Common.Interfaces;
 using ELLERA.Common.Models;
 using System;
 using System.Collections.Generic;

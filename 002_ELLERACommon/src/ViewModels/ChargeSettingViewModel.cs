@@ -222,6 +222,7 @@ namespace ELLERA.Common.ViewModels
                     chargeSection.AddNewField          += ChargeSectionAddNewField;
                     chargeSection.EditX                += ChargeSectionEditX;
                     chargeSection.RemoveX              += ChargeSectionRemoveX;
+                    chargeSection.SectionMoved         += ChargeSectionMoved;
                     chargeSection.ReorderFields        += ReorderSectionFields;
                 }
             });
@@ -485,6 +486,7 @@ namespace ELLERA.Common.ViewModels
                 sectionRemoved.AddNewField                     -= ChargeSectionAddNewField;
                 sectionRemoved.EditX                           -= ChargeSectionEditX;
                 sectionRemoved.RemoveX                         -= ChargeSectionRemoveX;
+                sectionRemoved.SectionMoved                    -= ChargeSectionMoved;
                 sectionRemoved.ReorderFields                   -= ReorderSectionFields;
                 ChargeSections.Remove(sectionRemoved);
             }
@@ -517,8 +519,8 @@ namespace ELLERA.Common.ViewModels
             bool QuickAddSetting = Helpers.GlobalSettings.Singleton.GetAppSetting<bool>(Helpers.GlobalSettings.QuickAddSettingKeyName, Helpers.GlobalSettings.DefaultQuickAddValue);
             bool ReviewChargesSetting = Helpers.GlobalSettings.Singleton.GetAppSetting<bool>(Helpers.GlobalSettings.ReviewChargesSettingKeyName, Helpers.GlobalSettings.DefaultReviewChargesValue);
             bool PullDiagnosisSetting = Helpers.GlobalSettings.Singleton.GetAppSetting<bool>(Helpers.GlobalSettings.PullDiagnosisSettingKeyName, Helpers.GlobalSettings.DefaultPullDiagnosisValue);
-            string AutoLogoutTimeSetting = Helpers.GlobalSettings.Singleton.GetAppSetting<string>(Helpers.GlobalSettings.AutoLogoutSettingKeyName, Helpers.GlobalSettings.DefaultAutoLogoutValue) ?? Helpers.GlobalSettings.DefaultTemplateValue;
-            string DefaultTemplateSetting = Helpers.GlobalSettings.Singleton.GetAppSetting<string>(Helpers.GlobalSettings.DefaultTemplateSettingKeyName, Helpers.GlobalSettings.DefaultTemplateValue) ?? Helpers.GlobalSettings.DefaultAutoLogoutValue;
+            string AutoLogoutTimeSetting = Helpers.GlobalSettings.Singleton.GetAppSetting<string>(Helpers.GlobalSettings.AutoLogoutSettingKeyName, Helpers.GlobalSettings.DefaultAutoLogoutValue) ?? Helpers.GlobalSettings.DefaultAutoLogoutValue;
+            string DefaultTemplateSetting = Helpers.GlobalSettings.Singleton.GetAppSetting<string>(Helpers.GlobalSettings.DefaultTemplateSettingKeyName, Helpers.GlobalSettings.DefaultTemplateValue) ?? Helpers.GlobalSettings.DefaultTemplateValue;
             bool AutoCapitalizeSetting = Helpers.GlobalSettings.Singleton.GetAppSetting<bool>(Helpers.GlobalSettings.AutoCapitalizeSettingKeyName, Helpers.GlobalSettings.DefaultAutoCapitalizeValue);
 
             var superbillTemplateListResult = await XFApp.dsProvider.GetSuperbillTemplatesAsync();

@@ -1,4 +1,3 @@
-using ELLERA.Common.Controls;
 using ELLERA.Common.Models;
 using System;
 

@@ -1,4 +1,3 @@
-using ELLERA.Common.Controls;
 using System;
 
 namespace ELLERA.Common.ViewModels

@@ -1,4 +1,3 @@
-using ELLERA.Common.Controls;
 using System.Windows.Input;
 using Xamarin.Forms;
 using System.Linq;
@@ -100,7 +99,8 @@ namespace ELLERA.Common.ViewModels
                     }
 
                 }
-                value.IsSelected = true;
+                if (value != null)
+                    value.IsSelected = true;
 
                 SetProperty(ref _selectedItem, null);
             }

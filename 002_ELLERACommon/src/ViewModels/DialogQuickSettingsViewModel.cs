@@ -1,4 +1,3 @@
-using ELLERA.Common.Controls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -1,4 +1,3 @@
-using ELLERA.Common.Controls;
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
 using System;
@@ -47,8 +46,8 @@ namespace ELLERA.Common.ViewModels
 
             //we need to sort CaseInfo objects by case number:
             List<CaseInfo> CaseInfoItems = GetListOfCaseInfo(items);
-            CaseInfoItems.Sort(new GenericComparer<CaseInfo>("CaseNumber", GenericComparer<CaseInfo>.SortOrder.Descending));
-            Items = items;
+            if (typeof(T) == typeof(CaseInfo)) CaseInfoItems.Sort(new GenericComparer<CaseInfo>("CaseNumber", GenericComparer<CaseInfo>.SortOrder.Descending));
+            Items = AllItems = items;
             ClosedItems = new ObservableCollection<T>();
             if (typeof(T) == typeof(CaseInfo))
             {

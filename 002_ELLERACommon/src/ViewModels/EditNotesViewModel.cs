@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using ELLERA.Common.Services;
-using ELLERA.Common.Controls;
 using ELLERA.Common.Models;
 using System.Linq;
 using System.Collections.ObjectModel;

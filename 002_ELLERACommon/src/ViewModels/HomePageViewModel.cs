@@ -1,4 +1,3 @@
-using ELLERA.Common.Interfaces;
 using ELLERA.Common.Models;
 using ELLERA.Common.Pages;
 using ELLERA.Common.Services;
@@ -178,6 +177,16 @@ namespace ELLERA.Common.ViewModels
                 });
 
                 Xamarin.Forms.MessagingCenter.Subscribe<SearchMultiItemViewModel<MultiItem>>(this, "DisplayExceptionAlert", (o) =>
+                {
+                    this.AlertExceptionMessage = o.AlertExceptionMessage;
+                    Xamarin.Forms.MessagingCenter.Send<BaseViewModel>(this, "DisplayExceptionAlert");
+                });
+                Xamarin.Forms.MessagingCenter.Subscribe<SearchDialogViewModel<ProcedureCode>>(this, "DisplayExceptionAlert", (o) =>
+                {
+                    this.AlertExceptionMessage = o.AlertExceptionMessage;
+                    Xamarin.Forms.MessagingCenter.Send<BaseViewModel>(this, "DisplayExceptionAlert");
+                });
+                Xamarin.Forms.MessagingCenter.Subscribe<SearchDialogViewModel<DiagnosisCode>>(this, "DisplayExceptionAlert", (o) =>
                 {
                     this.AlertExceptionMessage = o.AlertExceptionMessage;
                     Xamarin.Forms.MessagingCenter.Send<BaseViewModel>(this, "DisplayExceptionAlert");
@@ -567,7 +576,7 @@ namespace ELLERA.Common.ViewModels
                 IsViewModelBusy = true;
                 await XFApp.PostContinuationAsync();
 
-                var page = new ChargePage(fromHomePage: true);
+                var page = new ChargePage(true);
                 var vm = new ChargeSettingViewModel();
                 page.BindingContext = vm;
                 await XFApp.PushModalAsync(page);

@@ -14,11 +14,15 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
+using APIHost = Pluto.Core.APIHost;
 using ELLERA.Common.Services;
 
 namespace ELLERA.Common.ViewModels
 {
-    public class LoginPageViewModel : BaseViewModel<UserContext>
+    /// <summary>
+    /// The login page's view model under its older name; NewLoginPage is the login page.
+    /// </summary>
+    public class LoginPageViewModel : NewLoginPageViewModel
     {
         #region private fields
 
@@ -133,7 +137,7 @@ namespace ELLERA.Common.ViewModels
         /// The LoginPage that contains this ViewModel.
         /// We need this so the View can load the picker with the practice list in the Model
         /// </summary>
-        public Pages.LoginPage _LoginPage { get; set; }
+        public Pages.NewLoginPage _LoginPage { get; set; }
 
         /// <summary>
         /// The permanent saved practice list

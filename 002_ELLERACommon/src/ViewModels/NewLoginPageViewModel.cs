@@ -18,6 +18,7 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 
 using ELLERA.Common.Models;
+using APIHost = Pluto.Core.APIHost;
 using ELLERA.Common.Services;
 using ELLERA.Common.Helpers;
 

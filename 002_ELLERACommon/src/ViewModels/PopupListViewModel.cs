@@ -45,7 +45,7 @@ namespace ELLERA.Common.ViewModels
             LoadModelsCommand.Execute(null);
         }
 
-        private async void LoadItemsIntoModel()
+        protected async void LoadItemsIntoModel()
         {
             IsViewModelBusy = true;
             this.Models.Clear();

@@ -1,8 +1,5 @@
-using ELLERA.Common.Models.LocalDB;
-using ELLERA.Common.Controls;
 using Xamarin.Forms;
 using ELLERA.Common.Helpers;
-using ELLERA.Common.Leptons;
 using Android.OS;
 
 namespace ELLERA.Common.ViewModels

@@ -16,7 +16,7 @@ namespace ELLERA.Common.ViewModels
         private AppointmentInfo selectedAppointment;
         public const string SelectedProvidersPropertyName = "SelectedProviders";
         public const string SelectedResourcesPropertyName = "SelectedResources";
-        public const string SelectedPopupIndexPropertyName = "SelectedProviderIndex";
+        public const string SelectedPopupIndexPropertyName = "SelectedPopupIndex";
         public const string SelectedDatePropertyName = "SelectedDate";
         public const string CurrentMonthPropertyName = "CurrentMonth";
         public const string Day1ColumnHeaderPropertyName = "Day1ColumnHeader";

@@ -69,7 +69,7 @@ namespace ELLERA.Common.Views
             };
 
             // Done ToolBar
-            var lrcView = new LRCToolbarView<AddPatientViewModel>(BindingContext as AddPatientViewModel, leftVisible: true, centerVisible: false, rightVisible: true)
+            var lrcView = new LRCToolbarView<AddPatientViewModel>(BindingContext as AddPatientViewModel, true, false, true)
             {
                 BackgroundColor = Xamarin.Forms.Color.Transparent,
                 HorizontalOptions = LayoutOptions.FillAndExpand,

@@ -1,4 +1,3 @@
-using ELLERA.Common.Controls;
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
 using ELLERA.Common.Services;

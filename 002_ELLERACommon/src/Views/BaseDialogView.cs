@@ -45,7 +45,7 @@ namespace ELLERA.Common.Views
 		/// Used only inside nameof to build binding paths, so a null or non-BaseViewModel
 		/// BindingContext does not affect those paths.
 		/// </summary>
-		BaseViewModel ViewModel
+		dynamic ViewModel
 		{
 			get { return BindingContext as BaseViewModel; }
 		}

@@ -1,7 +1,6 @@
 /*
  * Fills its parent with dark blue and centres a bold white label above a running spinner.
  */
-using ELLERA.Common.Helpers.Extensions;
 
 using Xamarin.Forms;
 

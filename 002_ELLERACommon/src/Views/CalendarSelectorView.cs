@@ -63,8 +63,8 @@ namespace ELLERA.Common.Views
                 return;
             };
 
-            var calendarDateSelectorToolbarView = new LRCToolbarView<CalendarSelectorViewModel>(BindingContext as CalendarSelectorViewModel, isAuthorized: true, showChooseGames: false,
-                showChooseLeague: true);
+            var calendarDateSelectorToolbarView = new LRCToolbarView<CalendarSelectorViewModel>(BindingContext as CalendarSelectorViewModel, true, false,
+                true);
             calendarDateSelectorToolbarView.BackgroundColor = Color.Transparent;
             calendarDateSelectorToolbarView.Padding = 12;
 

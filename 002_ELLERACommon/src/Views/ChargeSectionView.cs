@@ -1,6 +1,4 @@
-using ELLERA.Common.Constants;
 using ELLERA.Common.Helpers;
-using ELLERA.Common.Helpers.Extensions;
 using ELLERA.Common.Layouts;
 using ELLERA.Common.Models;
 using ELLERA.Common.Pages;

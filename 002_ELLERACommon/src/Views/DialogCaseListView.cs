@@ -13,7 +13,6 @@ using ELLERA.Common.ValueConverters;
 using static ELLERA.Common.Pages.HomePage;
 using ELLERA.Common.ViewModels;
 using ELLERA.Common.Models;
-using ELLERA.Common.Enumerations;
 
 namespace ELLERA.Common.Views
 {

@@ -7,10 +7,8 @@
  */
 using Xamarin.Forms;
 
-using Common.Models;
 using ELLERA.Common.Pages;
 using ELLERA.Common.Helpers;
-using LR.Common.Models.View;
 
 using Color = Xamarin.Forms.Color;
 

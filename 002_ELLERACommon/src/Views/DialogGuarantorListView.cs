@@ -9,7 +9,6 @@
 using ELLERA.Common.Pages;
 using System;
 using Xamarin.Forms;
-using CommonControls;
 using Common.Controls;
 
 namespace ELLERA.Common.Views

@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using ELLERA.Common.ViewModels;
 using ELLERA.Common.Helpers;
+using Color = ELLERA.Common.Helpers.Color;
 
 namespace ELLERA.Common.Views
 {

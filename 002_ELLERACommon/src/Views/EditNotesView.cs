@@ -4,7 +4,6 @@ using Color = Xamarin.Forms.Color;
 
 using ELLERA.Common.Helpers;
 using ELLERA.Common.ViewModels;
-using ELLERA.Common.CustomControls.ControlHelpers;
 using ELLERA.Common.Models;
 
 namespace ELLERA.Common.Views
@@ -71,7 +70,7 @@ namespace ELLERA.Common.Views
 				BackgroundColor = Helpers.Color.SearchBackground.ToFormsColor()
 			};
 
-			var toolbarView = new ViewHelpers.LRCToolbarView<Common.ViewModels.EditNotesViewModel>(base.BindingContext as Common.ViewModels.EditNotesViewModel, true, false, true){
+			var toolbarView = new LRCToolbarView<Common.ViewModels.EditNotesViewModel>(base.BindingContext as Common.ViewModels.EditNotesViewModel, true, false, true){
 				BackgroundColor=Color.Transparent,
 				HorizontalOptions=LayoutOptions.FillAndExpand,
 				VerticalOptions=LayoutOptions.Center,
@@ -79,14 +78,14 @@ namespace ELLERA.Common.Views
 			
 			var btnToolCancel = new Button () { Text = "Cancel", Font=Font.SystemFontOfSize(Pages.HomePage.LabelFontSize, FontAttributes.None)};
 			btnToolCancel.SetBinding (Button.CommandProperty, "CancelSaveNotesCommand");
-			toolbarView.AddToobarView(btnToolCancel, ViewHelpers.LRCPosition.Left);
+			toolbarView.AddToobarView(btnToolCancel, LRCPosition.Left);
 			
 			var titleLabel = new Label () { Text = "Edit Notes", Font = Font.SystemFontOfSize(Pages.HomePage.LabelFontSize, FontAttributes.None), XAlign = TextAlignment.Center, YAlign= TextAlignment.Center};
-			toolbarView.AddToobarView(titleLabel, ViewHelpers.LRCPosition.Center);
+			toolbarView.AddToobarView(titleLabel, LRCPosition.Center);
 			
 			var btnToolSave = new Button () { Text = "Save" , Font=Font.SystemFontOfSize(Pages.HomePage.LabelFontSize, FontAttributes.None)};
 			btnToolSave.SetBinding (Button.CommandProperty, "NotesSaveCommand");
-			toolbarView.AddToobarView(btnToolSave, ViewHelpers.LRCPosition.Right);
+			toolbarView.AddToobarView(btnToolSave, LRCPosition.Right);
 
 			PopupView.Children.Add (toolbarView, 1, 1);
 			

@@ -20,6 +20,8 @@ namespace ELLERA.Common.Views
     /// </summary>
     public class PatientDetailsView : ContentView
     {
+        // Names the binding paths below (nameof); the context is the page's charge view model.
+        static class ViewModel { internal static ELLERA.Common.ViewModels.ChargeEntryViewModel PatientDetails => null; }
         /// <summary>
         /// Fields ending in NameLabel, plus FacilityLabel and CaseLabel, hold fixed caption text in
         /// normal weight. Fields ending in ValueLabel are bold and get their text only from

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Common.Controls;
 using ELLERA.Common.Models;
 using ELLERA.Common.ViewModels;
-using ELLERA.Common.Resources;
 using System.Collections.ObjectModel;
 
 namespace ELLERA.Common.Views

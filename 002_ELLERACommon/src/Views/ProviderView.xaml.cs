@@ -19,7 +19,7 @@ namespace ELLERA.Common.Views
         /// </summary>
         private void InitializeComponent()
         {
-            SetBinding(ProviderView.IsVisibleProperty, "ProviderViewModel.IsProviderViewVisible");
+            this.SetBinding(ProviderView.IsVisibleProperty, "ProviderViewModel.IsProviderViewVisible");
 
             StackLayout stackLayout = new StackLayout();
             stackLayout.BackgroundColor = Color.FromRgba(0.0, 0.0, 0.0, 0.4);

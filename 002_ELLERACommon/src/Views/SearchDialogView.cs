@@ -1,6 +1,5 @@
 using System;
 using ELLERA.Common.ViewModels;
-using ELLERA.Common.Links;
 using ELLERA.Common.Pages;
 using Xamarin.Forms;
 using ELLERA.Common.ViewModels;

@@ -51,7 +51,7 @@ namespace ELLERA.Common.Views
                 Padding = 5,
             };
 
-            var toolBar = new LRCToolbarView<SelectedAppointmentViewModel>(ViewModel, allowRefresh: true, allowSubmit: false, showArrows: true)
+            var toolBar = new LRCToolbarView<SelectedAppointmentViewModel>(ViewModel, true, false, true)
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.Start,
@@ -735,7 +735,7 @@ namespace ELLERA.Common.Views
                         HorizontalTextAlignment = TextAlignment.End,
                         Font = Font.SystemFontOfSize(Device.OS == TargetPlatform.Android ? NamedSize.Medium : NamedSize.Micro, FontAttributes.Bold),
                     };
-                    testCodeField.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(ELLERA.Common.Models.GenericResultViewModel.Number));
+                    testCodeField.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(ELLERA.Common.Models.DiagnosisCode.Number));
                     grid.Children.Add(testCodeField, 0, 0);
 
                     Xamarin.Forms.Label patientNameField = new Xamarin.Forms.Label
@@ -746,7 +746,7 @@ namespace ELLERA.Common.Views
                         HorizontalTextAlignment = TextAlignment.Start,
                         Font = Font.SystemFontOfSize(Device.OS == TargetPlatform.Android ? NamedSize.Medium : NamedSize.Micro, FontAttributes.Bold),
                     };
-                    patientNameField.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(ELLERA.Common.Models.GenericResultViewModel.Code));
+                    patientNameField.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(ELLERA.Common.Models.DiagnosisCode.Code));
                     grid.Children.Add(patientNameField, 1, 0);
 
                     var descriptionField = new Xamarin.Forms.Label
@@ -756,7 +756,7 @@ namespace ELLERA.Common.Views
                         LineBreakMode = LineBreakMode.TailTruncation,
                         Font = Font.SystemFontOfSize(Device.OS == TargetPlatform.Android ? NamedSize.Medium : NamedSize.Micro, FontAttributes.Bold),
                     };
-                    descriptionField.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(ELLERA.Common.Models.GenericResultViewModel.Description));
+                    descriptionField.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(ELLERA.Common.Models.DiagnosisCode.Description));
                     grid.Children.Add(descriptionField, 2, 0);
 
                     var selectedStatus = new Xamarin.Forms.Label
@@ -766,7 +766,7 @@ namespace ELLERA.Common.Views
                         FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Xamarin.Forms.Label)),
                         VerticalOptions = LayoutOptions.Center
                     };
-                    selectedStatus.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(ELLERA.Common.Models.GenericResultViewModel.IsSelectedStatus));
+                    selectedStatus.SetBinding(Xamarin.Forms.Label.TextProperty, nameof(ELLERA.Common.Models.DiagnosisCode.IsSelectedStatus));
                     grid.Children.Add(selectedStatus, 2, 0);
 
                     return new ViewCell

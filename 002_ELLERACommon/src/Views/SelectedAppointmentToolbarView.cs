@@ -11,10 +11,7 @@ using ELLERA.Common.ValueConverters;
 using ELLERA.Common.ViewModels;
 using Common.Controls;
 using Common.Controls.Enums;
-using Common.Forms.Models;
-using Common.Models;
 using Xamarin.Forms;
-using CommonModel = Common.Models.Model;
 using ImageButton = Common.Controls.ImageButton;
 
 namespace ELLERA.Common.Views

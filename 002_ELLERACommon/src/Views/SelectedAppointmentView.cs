@@ -2,11 +2,9 @@ using System;
 using System.ComponentModel;
 using ELLERA.Common.Helpers;
 using ELLERA.Common.Models;
-using ELLERA.Common.Protocol;
 using ELLERA.Common.ValueConverters;
 using ELLERA.Common.ViewModels;
 using Common.Controls;
-using MobileApp.Events;
 using Xamarin.Forms;
 using Color = ELLERA.Common.Helpers.Color;
 

@@ -20,7 +20,7 @@ namespace ELLERA.Common.Views
         /// Used only inside nameof, which yields just the member name at compile time, so a null or
         /// mismatched binding context has no effect here.
         /// </summary>
-        private BaseViewModel ViewModel => BindingContext as BaseViewModel;
+        private dynamic ViewModel => BindingContext as BaseViewModel;
         private const int ROW_HEIGHT = 48;
         Xamarin.Forms.ListView lvItems = new Xamarin.Forms.ListView { RowHeight = ROW_HEIGHT };
         Xamarin.Forms.ScrollView sv1 = new Xamarin.Forms.ScrollView();
