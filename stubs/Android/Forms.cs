@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Net.Http;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -30,7 +31,31 @@ namespace Xamarin.Forms
             Device.Info = new AndroidDeviceInfo(metrics);
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
             DependencyService.Register<IDeserializer, Deserializer>();
+            ExpressionSearch.Default = new FieldSearch();
             IsInitialized = true;
+        }
+
+        // Finds the views that a RelativeLayout bounds expression reads (fields of its closure).
+        sealed class FieldSearch : IExpressionSearch
+        {
+            public List<T> FindObjects<T>(Expression expression) where T : class
+            {
+                var visitor = new Visitor();
+                visitor.Visit(expression);
+                return visitor.Found.OfType<T>().ToList();
+            }
+
+            sealed class Visitor : ExpressionVisitor
+            {
+                public readonly List<object> Found = new List<object>();
+
+                protected override Expression VisitMember(MemberExpression node)
+                {
+                    if (node.Expression is ConstantExpression constant && node.Member is FieldInfo field)
+                        Found.Add(field.GetValue(constant.Value));
+                    return base.VisitMember(node);
+                }
+            }
         }
 
         sealed class AndroidDeviceInfo : DeviceInfo

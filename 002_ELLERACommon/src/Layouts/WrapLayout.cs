@@ -93,9 +93,9 @@ namespace ELLERA.Common.Layouts
 
         protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint)
         {
-            var width = double.IsPositiveInfinity(widthConstraint) ? MinColumnWidth : widthConstraint - Padding.HorizontalThickness;
-            var height = Flow(0, 0, width, null) + Padding.VerticalThickness;
-            return new SizeRequest(new Size(width + Padding.HorizontalThickness, height));
+            // Layout.Measure has taken the padding off the constraints and adds it back.
+            var width = double.IsPositiveInfinity(widthConstraint) ? MinColumnWidth : widthConstraint;
+            return new SizeRequest(new Size(width, Flow(0, 0, width, null)));
         }
 
         protected override void LayoutChildren(double x, double y, double width, double height)

@@ -188,7 +188,7 @@ namespace ELLERA.Common.Views
 
                     switch (field.FieldType)
                     {
-                        case ChargeReviewSectionFieldType.ICDCode:
+                        case ChargeReviewSectionFieldType.ProcedureModifier1:
                         case ChargeReviewSectionFieldType.ProcedureModifier2:
                         case ChargeReviewSectionFieldType.ProcedureModifier3:
                         case ChargeReviewSectionFieldType.ProcedureModifier4:

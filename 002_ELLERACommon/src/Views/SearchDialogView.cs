@@ -355,11 +355,11 @@ Constraint.RelativeToParent((parent) =>
                 });
             }
 
-            if (this.viewModelName == "MultiItemsSearchViewModel")
+            if (this.viewModelName == "MultiItemSearchViewModel")
             {
-                MessagingCenter.Subscribe<SearchDialogViewModel<ProcedureCode>>(this, "DiagnosisCodeSearchVMSet", (o) =>
+                MessagingCenter.Subscribe<SearchMultiItemViewModel<MultiItem>>(this, "MultiItemsSearchVMSet", (o) =>
                 {
-                    spPleaseWait.BindingContext = o as SearchDialogViewModel<ProcedureCode>;
+                    spPleaseWait.BindingContext = o;
                 });
             }
 
