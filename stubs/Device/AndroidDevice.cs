@@ -31,6 +31,8 @@ namespace Emulator
 
         public string Start(bool phone)
         {
+            // Android gives every app its files folder (the app keeps its database there).
+            System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify));
             var metrics = Resources.System.DisplayMetrics;
             metrics.WidthPixels = phone ? 1080 : 1920;
             metrics.HeightPixels = phone ? 1920 : 1200;

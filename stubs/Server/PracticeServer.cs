@@ -2,25 +2,35 @@
  * STAND-IN: the practice server, which can't be had here. It serves the mobile websocket on
  * 127.0.0.1 over TLS with a self-signed certificate made at start: wss://127.0.0.1:<port>/mobile is
  * the cloud endpoint, wss://127.0.0.1:<port>/staging/mobile the staging one. Each frame is an
- * FhMessage; PracticeStore answers it from the data loaded from the seed file.
+ * FhMessage; PracticeStore answers it from the data loaded from the seed file. The websocket is
+ * .NET's own (SslStream and WebSocket.CreateFromStream): WebSocketSharp's server drops a connection
+ * whose first frame comes in before its open event has run (it calls Delegate.BeginInvoke, which
+ * .NET does not support), and the app sends its first frame at once.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Net.WebSockets;
 using System.Security.Authentication;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using FhirHose;
 using Newtonsoft.Json.Linq;
-using WebSocketSharp;
-using WebSocketSharp.Server;
 
 namespace Server
 {
 	public class PracticeServer
 	{
-		WebSocketServer Wss;
+		TcpListener Listener;
+		X509Certificate2 Certificate;
 		PracticeStore Store;
+		readonly HashSet<TcpClient> Clients = new HashSet<TcpClient>();
 
 		public int Port { get; private set; }
 		public string CloudUrl { get { return "wss://127.0.0.1:" + Port + "/mobile"; } }
@@ -36,20 +46,38 @@ namespace Server
 		{
 			Port = port;
 			Store = new PracticeStore(seedPath ?? DefaultSeedPath, new JObject { ["cloud"] = CloudUrl, ["staging"] = StagingUrl });
-			Wss = new WebSocketServer(IPAddress.Loopback, port, true);
-			Wss.SslConfiguration.ServerCertificate = MakeCertificate();
-			Wss.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
-			Wss.Log.Level = LogLevel.Fatal;
-			Wss.AddWebSocketService<MobileSession>("/mobile", m => { m.Store = Store; m.Endpoint = "cloud"; });
-			Wss.AddWebSocketService<MobileSession>("/staging/mobile", m => { m.Store = Store; m.Endpoint = "staging"; });
-			Wss.Start();
+			Certificate = MakeCertificate();
+			var listener = Listener = new TcpListener(IPAddress.Loopback, port);
+			listener.Start();
+			Task.Run(async () =>
+			{
+				while (true)
+				{
+					TcpClient client;
+					try { client = await listener.AcceptTcpClientAsync(); }
+					catch (Exception) { return; }		// stopped
+					lock (Clients)
+						Clients.Add(client);
+					_ = Task.Run(() => Serve(client));
+				}
+			});
 		}
 
+		/// <summary>
+		/// Stops listening and drops every connection, as a server going down does.
+		/// </summary>
 		public void Stop()
 		{
-			if (Wss != null && Wss.IsListening)
-				Wss.Stop();
-			Wss = null;
+			if (Listener == null)
+				return;
+			Listener.Stop();
+			Listener = null;
+			lock (Clients)
+			{
+				foreach (var client in Clients)
+					client.Close();
+				Clients.Clear();
+			}
 		}
 
 		/// <summary>
@@ -59,6 +87,85 @@ namespace Server
 		public JObject GetPractice(string apiKey)
 		{
 			return Store.Snapshot(apiKey);
+		}
+
+		/// <summary>
+		/// One connection: the TLS handshake, the websocket upgrade on /mobile or /staging/mobile,
+		/// then each text message answered in turn until the client closes.
+		/// </summary>
+		async Task Serve(TcpClient client)
+		{
+			var store = Store;
+			var session = new MobileSession();
+			try
+			{
+				using (var ssl = new SslStream(client.GetStream()))
+				{
+					await ssl.AuthenticateAsServerAsync(Certificate, false, SslProtocols.Tls12, false);
+					string path = null, key = null, line;
+					while ((line = ReadLine(ssl)) != "")
+					{
+						if (path == null)
+							path = line.Split(' ')[1];
+						else if (line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase))
+							key = line.Substring(18).Trim();
+					}
+					session.Endpoint = path == "/mobile" ? "cloud" : path == "/staging/mobile" ? "staging" : null;
+					if (session.Endpoint == null || key == null)
+					{
+						await ssl.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n"));
+						return;
+					}
+					var accept = Convert.ToBase64String(SHA1.HashData(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
+					await ssl.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n"));
+					using (var socket = WebSocket.CreateFromStream(ssl, true, null, Timeout.InfiniteTimeSpan))
+					{
+						var buffer = new byte[65536];
+						var message = new MemoryStream();
+						while (true)
+						{
+							var r = await socket.ReceiveAsync(buffer, CancellationToken.None);
+							if (r.MessageType == WebSocketMessageType.Close)
+							{
+								await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+								return;
+							}
+							message.Write(buffer, 0, r.Count);
+							if (!r.EndOfMessage)
+								continue;
+							var text = Encoding.UTF8.GetString(message.ToArray());
+							message.SetLength(0);
+							if (r.MessageType != WebSocketMessageType.Text)
+								continue;
+							var reply = store.Handle(session, FhMessage.Deserilize(text)).Serialize();
+							await socket.SendAsync(Encoding.UTF8.GetBytes(reply), WebSocketMessageType.Text, true, CancellationToken.None);
+						}
+					}
+				}
+			}
+			catch (Exception) { }		// the client went away, or the server was stopped
+			finally
+			{
+				store.DropLocks(session);
+				lock (Clients)
+					Clients.Remove(client);
+				client.Close();
+			}
+		}
+
+		/// <summary>One line of the upgrade request, without its CR LF.</summary>
+		static string ReadLine(Stream stream)
+		{
+			var line = new StringBuilder();
+			int b;
+			while ((b = stream.ReadByte()) != '\n')
+			{
+				if (b < 0)
+					throw new EndOfStreamException();
+				if (b != '\r')
+					line.Append((char)b);
+			}
+			return line.ToString();
 		}
 
 		static X509Certificate2 MakeCertificate()
@@ -80,24 +187,12 @@ namespace Server
 	/// One client socket: the endpoint it came in on, and after MOBILE.MSL.AUTH its practice, user
 	/// and device.
 	/// </summary>
-	class MobileSession : WebSocketBehavior
+	class MobileSession
 	{
-		internal PracticeStore Store;
+		static int LastId;
 		internal string Endpoint;
 		internal JObject Practice, User, Device;
 
-		internal string SessionId { get { return ID; } }
-
-		protected override void OnMessage(MessageEventArgs e)
-		{
-			if (!e.IsText)
-				return;
-			Send(Store.Handle(this, FhMessage.Deserilize(e.Data)).Serialize());
-		}
-
-		protected override void OnClose(CloseEventArgs e)
-		{
-			Store.DropLocks(this);
-		}
+		internal readonly string SessionId = Interlocked.Increment(ref LastId).ToString();
 	}
 }

@@ -225,6 +225,9 @@ namespace Server
 
 		object[] GetAppointmentDetail(MobileSession s, FhMessage r)
 		{
+			// id 0 is no appointment (a patient picked without one): its detail is empty
+			if (r.GetArg<int>(0) == 0)
+				return A(new JObject { ["ApptNote"] = "" });
 			var a = ApptById(s.Practice, r.GetArg<int>(0));
 			var pat = PatientOrNull(s.Practice, (string)a["ChartId"]);
 			return A(new JObject
@@ -575,7 +578,8 @@ namespace Server
 
 		/// <summary>
 		/// Checks the names, birth date and phone, then stores the intake under the chart of the
-		/// patient with that name and birth date (a new patient when there is none), brings the
+		/// patient with that name and birth date, and among several the one with that street or home
+		/// phone (a new patient when there is none), brings the
 		/// patient's demographics up to date and marks the intake done on the patient's appointment
 		/// today.
 		/// </summary>
@@ -591,7 +595,9 @@ namespace Server
 			if (new[] { "HomePhone", "CellPhone", "WorkPhone" }.All(f => Digits((string)intake[f]) == ""))
 				throw new Fault("BADINTAKE", "At least one phone number is required");
 
-			var pat = Arr(p, "Patients").Cast<JObject>().FirstOrDefault(x => Same(x["Info"]["FirstName"], first) && Same(x["Info"]["LastName"], last) && Date(x["Info"]["DOB"]).Date == dob);
+			// of patients sharing the name and birth date, the one the intake was filled from (its street or home phone)
+			var pat = Arr(p, "Patients").Cast<JObject>().Where(x => Same(x["Info"]["FirstName"], first) && Same(x["Info"]["LastName"], last) && Date(x["Info"]["DOB"]).Date == dob)
+				.OrderByDescending(x => Same(Value(x["Info"]["PrimaryAddress"])?["Address1"], intake["Street1"]) || Same(x["Info"]["HomePhone"], intake["HomePhone"])).FirstOrDefault();
 			var addr = new JObject { ["Address1"] = intake["Street1"], ["Address2"] = intake["Street2"], ["City"] = intake["City"], ["State"] = intake["State"], ["Zip"] = intake["ZipCode"] };
 			var given = new JObject
 			{

@@ -540,9 +540,9 @@ namespace ELLERA.Common.ViewModels
                     var codeModifier4 = chargeReviewSection.ChargeReviewSectionFields.FirstOrDefault(o =>
                             o.FieldType == ChargeReviewSectionFieldType.ProcedureModifier4);
 
-                    var unitsString = chargeReviewSection.ChargeReviewSectionFields.First(o =>
+                    var unitsString = chargeReviewSection.ChargeReviewSectionFields.FirstOrDefault(o =>
                             o.FieldType == ChargeReviewSectionFieldType.Units)
-                        .Value;
+                        ?.Value;
 
                     if (ParseUnits(unitsString) == 0)
                     {

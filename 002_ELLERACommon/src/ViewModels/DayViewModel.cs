@@ -145,7 +145,7 @@ namespace ELLERA.Common.ViewModels
                 }
                 else
                 {
-                    ((AppointmentSlotsPageViewModel)ViewModel).AlertExceptionMessage = "Unable to add appointment slots for " + (HomePageViewModel.LoggedInUserContext.System==SystemEnum.Lytec?"Provider.":"Resource.") + "  Either no default appointment minutes or possibly connecting to an unsupported version of " + (HomePageViewModel.LoggedInUserContext.System == SystemEnum.Lytec?"Lytec.":"Medisoft.");
+                    ((AppointmentSlotsPageViewModel)ViewModel).AlertExceptionMessage = "Unable to add appointment slots for " + (HomePageViewModel.LoggedInUserContext.System==SystemEnum.Lytec?"Resource.":"Provider.") + "  Either no default appointment minutes or possibly connecting to an unsupported version of " + (HomePageViewModel.LoggedInUserContext.System == SystemEnum.Lytec?"Lytec.":"Medisoft.");
                     MessagingCenter.Send((BaseViewModel)ViewModel, "DisplayExceptionAlert");
                 }
             }

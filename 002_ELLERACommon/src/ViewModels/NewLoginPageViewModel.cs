@@ -428,6 +428,10 @@ namespace ELLERA.Common.ViewModels
 
             // force reload of picker without a selection
             ClearAndReleadPracticePicker(false);
+
+            // with no practice left, the page goes back to adding one, as it does when it opens
+            if (SavedPracticesInDB.Count == 0)
+                this.IsInAddMode = true;
         }
 
         public Command CancelCommand

@@ -180,6 +180,8 @@ namespace ELLERA.Common.ViewModels
                         Require(errors, p.GuarFirstName, "Guarantor First Name");
                         Require(errors, p.GuarLastName, "Guarantor Last Name");
                         RequireAddress(errors, "Guarantor ", p.GuarStreet1, p.GuarCity, p.GuarState, p.GuarZipCode);
+                        if (IsBlank(p.GuarHomePhone) && IsBlank(p.GuarCellPhone) && IsBlank(p.GuarWorkPhone))
+                            errors.Add("At least one guarantor phone number is required.");
                     }
                     break;
 

@@ -1085,12 +1085,12 @@ namespace ELLERA.Common.ViewModels
                 {
                     OnPropertyChanged(IsNotesSaveEnabledPropertyName);
                 }
-                else if (Device.Idiom == TargetIdiom.Phone)
+                else if (Device.Idiom == TargetIdiom.Tablet)
                 {
                     PageModel.IsEditNotesVisible = true;
                 }
                 else
-                {   //Tablets and UWP
+                {   //Phones and UWP
                     if ((HomePageViewModel.Field_System == SystemEnum.Medisoft) && (HomePageViewModel.Field_CoreVersion.Major < 25))
                     {
                         await MessageBoxAsync("Upgrade Required", "Save Note is only available in Medisoft version 25 or higher.",

@@ -183,7 +183,7 @@ namespace ELLERA.Common.Views
 
 
             // Popup elements
-            if (Device.Idiom != TargetIdiom.Phone)
+            if (Device.Idiom != TargetIdiom.Tablet)
             {
                 var providerList = new PopupListView<ProviderInfo>(ViewModel.ProcessSelectedProvidersAsync);
                 var providerListContainer = new ContentView { Content = providerList };
