@@ -159,7 +159,8 @@ namespace ELLERA.Common.Tests
                 var run = app.Run(Editor("tap Settings", "toggle 5", "toggle 7", "pick 9 5", "tap Done", "tap Settings", "show again", "tap Cancel", "tap Back", "show home",
                     "tap Select Provider", "tap Jones, Emily", "tap (area)", "tap Smith, John R", "tap Add Charges", "tap low complexity", "tap J06.9", "tap Submit"));
                 var again = run.After("show again");
-                Assert.True(again.Contains("[5] <switch: on>", Exact) && again.Contains("[7] <switch: off>", Exact) && again.Contains("{picker: 5}", Exact), run.ToString());
+                Assert.True(again.Contains("[5] <switch: on>", Exact) && again.Contains("[7] <switch: off>", Exact) && again.Contains("{picker: 5}", Exact)
+                    && again.Contains("3.0.214.0", Exact), run.ToString());
                 Assert.DoesNotContain("Patient Intake", run.After("show home"), Exact);
                 Assert.Contains("Welcome Front Desk", run.Last, Exact);
                 Assert.Equal(new[] { "99213//1/J06.9/" }, Assert.Single(Posted(app))["Details"].Select(Detail));
