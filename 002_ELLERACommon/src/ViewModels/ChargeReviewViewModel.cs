@@ -788,11 +788,7 @@ namespace ELLERA.Common.ViewModels
 
             if (validationErrors.Count() == 0)
             {
-                if (!await SubmitBillingPostAsync(billingPost))
-                {
-                    IsViewModelBusy = false;
-                    return;
-                }
+                await SubmitBillingPostAsync(billingPost);
                 await CloseChargeEntryPopupsAsync();
 
                 MessagingCenter.Send(this as BaseViewModel, "UnsubscribeToEvents");
@@ -817,19 +813,15 @@ namespace ELLERA.Common.ViewModels
             CreateMenuOptionsViewModel();
         }
 
-        private async Task<bool> SubmitBillingPostAsync(BillingPost billingPost)
+        private async Task SubmitBillingPostAsync(BillingPost billingPost)
         {
             var success = await SubmitCharge(billingPost);
-            if (success)
-                MessagingCenter.Send(this as BaseViewModel, "RefreshAppointmentList");
-            return success;
+            MessagingCenter.Send(this as BaseViewModel, "RefreshAppointmentList");
         }
 
         private async Task<bool> SubmitCharge(BillingPost billingPost)
         {
             var billingPostResult = await XFApp.dsProvider.PostBillingAsync(billingPost);
-            if (billingPostResult.IsError)
-                await MessageBoxAsync("Charge Submission Failed", billingPostResult.ErrorMsg, "OK");
             return billingPostResult.Object;
         }
 
