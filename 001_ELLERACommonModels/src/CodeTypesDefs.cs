@@ -1,6 +1,6 @@
 /*
  * Code catalog entries offered in the charge screens: facilities, diagnosis and procedure codes,
- * multi-link items and plain named items. The three code kinds are ISelectable and raise
+ * multi-link items and plain named items. The three code kinds share SelectableCode, which raises
  * PropertyChanged when IsSelected is set, so a bound search list redraws its check marks.
  */
 using System;
@@ -22,11 +22,40 @@ namespace ELLERA.Common.Models
         public string Name { get; set; }
     }
 
-    public class DiagnosisCode : ISelectable, INotifyPropertyChanged
+    /// <summary>
+    /// What the code kinds share: code, description, and a selection that raises PropertyChanged.
+    /// </summary>
+    public class SelectableCode : ISelectable, INotifyPropertyChanged
     {
         public string Code { get; set; }
         public string Description { get; set; }
 
+        public virtual bool IsSelected
+        {
+            get { return this._isSelected; }
+            set { this._isSelected = value; this.OnPropertyChanged("IsSelected"); }
+        }
+
+        public string Name
+        {
+            get { return String.IsNullOrEmpty(Description) ? (this.Code ?? "") : this.Description; }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        private bool _isSelected;
+
+        public void OnPropertyChanged(string propertyName)
+        {
+            if (PropertyChanged != null)
+            {
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+
+    public class DiagnosisCode : SelectableCode
+    {
         /// <summary>
         /// The row number shown in front of the code in the appointment's diagnosis list.
         /// </summary>
@@ -36,10 +65,10 @@ namespace ELLERA.Common.Models
             set { this._number = value; this.OnPropertyChanged("Number"); }
         }
 
-        public bool IsSelected
+        public override bool IsSelected
         {
-            get { return this._isSelected; }
-            set { this._isSelected = value; this.OnPropertyChanged("IsSelected"); this.OnPropertyChanged("IsSelectedStatus"); }
+            get { return base.IsSelected; }
+            set { base.IsSelected = value; this.OnPropertyChanged("IsSelectedStatus"); }
         }
 
         /// <summary>
@@ -50,88 +79,22 @@ namespace ELLERA.Common.Models
             get { return this.IsSelected ? "\u2713" : ""; }
         }
 
-        public string Name
-        {
-            get { return String.IsNullOrEmpty(Description) ? (this.Code ?? "") : this.Description; }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
         private string _number;
-        private bool _isSelected;
-
-        public void OnPropertyChanged(string propertyName)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
     }
 
-    public class ProcedureCode : ISelectable, INotifyPropertyChanged
+    public class ProcedureCode : SelectableCode
     {
-        public string Code { get; set; }
-        public string Description { get; set; }
         public string Modifier1 { get; set; }
         public string Modifier2 { get; set; }
         public string Modifier3 { get; set; }
         public string Modifier4 { get; set; }
         public decimal Units { get; set; }
-
-        public bool IsSelected
-        {
-            get { return this._isSelected; }
-            set { this._isSelected = value; this.OnPropertyChanged("IsSelected"); }
-        }
-
-        public string Name
-        {
-            get { return String.IsNullOrEmpty(Description) ? (this.Code ?? "") : this.Description; }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private bool _isSelected;
-
-        public void OnPropertyChanged(string propertyName)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
     }
 
     /// <summary>
     /// A multi-link (linked transaction) item: a code that stands for a set of procedures.
     /// </summary>
-    public class MultiItem : ISelectable, INotifyPropertyChanged
+    public class MultiItem : SelectableCode
     {
-        public string Code { get; set; }
-        public string Description { get; set; }
-
-        public bool IsSelected
-        {
-            get { return this._isSelected; }
-            set { this._isSelected = value; this.OnPropertyChanged("IsSelected"); }
-        }
-
-        public string Name
-        {
-            get { return String.IsNullOrEmpty(Description) ? (this.Code ?? "") : this.Description; }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private bool _isSelected;
-
-        public void OnPropertyChanged(string propertyName)
-        {
-            if (PropertyChanged != null)
-            {
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
-            }
-        }
     }
 }
