@@ -2,6 +2,7 @@
 // top page as text and takes typed touches (see README). Tests can drive it in-process.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -37,6 +38,8 @@ namespace Emulator
             metrics.WidthPixels = phone ? 1080 : 1920;
             metrics.HeightPixels = phone ? 1920 : 1200;
             metrics.Density = phone ? 3f : 1.5f;
+            // The device's locale, which its apps run in: the seed's practices are US practices.
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("en-US");
             Android.Util.Log.Written += OnLog;
             Looper.UncaughtException += OnError;
             using (var ready = new ManualResetEventSlim())
@@ -184,7 +187,7 @@ namespace Emulator
         static bool Visible(VisualElement element)
         {
             for (Element e = element; e != null; e = e.Parent)
-                if (e is VisualElement ve && !ve.IsVisible)
+                if (e is VisualElement ve && (!ve.IsVisible || ve.Opacity == 0))
                     return false;
             return true;
         }
@@ -420,7 +423,7 @@ namespace Emulator
         {
             if (element is VisualElement ve)
             {
-                if (!ve.IsVisible)
+                if (!ve.IsVisible || ve.Opacity == 0)
                     return;
                 if (!ve.IsPlatformEnabled)
                     FormsAppCompatActivity.Enable(ve);

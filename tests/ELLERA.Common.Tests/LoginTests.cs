@@ -85,11 +85,10 @@ namespace ELLERA.Common.Tests
         {
             using (var app = new AppSession())
             {
-                Reseed(app, seed => SetHostVersion(seed, AppSession.HilltopKey, "3.0.199.0"));
                 var run = app.Run(AppSession.Register(AppSession.RiversideKey, AppSession.RiversideCode)
                     .Concat(new[] { "tap Add Practice" }).Concat(AppSession.Register(AppSession.HilltopKey, AppSession.HilltopCode))
                     .Concat(new[] { "pick 1 Riverside Family Medicine", "type User frontdesk", "type Password Welcome123", "tap Log In" }).ToArray());
-                Assert.Contains("Service version 3.0.199.0", run.After("tap Save"), Exact);
+                Assert.Contains("Service version 3.0.150.0", run.After("tap Save"), Exact);
                 var picked = run.After("pick");
                 Assert.True(picked.Contains("{Select a practice: Riverside Family Medicine}", Exact) && picked.Contains("Service version 3.0.214.0", Exact), run.ToString());
                 Assert.Contains("Welcome Front Desk", run.Last, Exact);

@@ -31,10 +31,10 @@ namespace ELLERA.Common.Tests
                 Assert.Equal(15, run.After("answer OK").Split('\n').Count(l => l.Contains("Miller, ")));
                 // Cancel or a patient without an appointment asks for no appointment detail that fails
                 Assert.DoesNotContain("alert", run.After("tap Cancel"));
-                Assert.Contains("Jones, Timothy | 07/02/2012 | (555) 201-3344", run.After("type \"Search\": Jones"));
+                Assert.Contains("Jones, Timothy | 7/2/2012 | (555) 201-3344", run.After("type \"Search\": Jones"));
                 var detail = run.After("tap pc_closed.png");
                 Assert.DoesNotContain("alert", run.After("tap Mary"));
-                foreach (var text in new[] { "Mary A Jones", "03/14/1975", "12 Oak Street", "Diabetes management", "BCB123456789", "E11.9", "You must select an appointment to edit a note!" })
+                foreach (var text in new[] { "Mary A Jones", "3/14/1975", "12 Oak Street", "Diabetes management", "BCB123456789", "E11.9", "You must select an appointment to edit a note!" })
                     Assert.True(detail.Contains(text), text + "\n" + run);
             }
         }
@@ -115,9 +115,10 @@ namespace ELLERA.Common.Tests
             }
         }
 
-        static string[] IntakeWalk(string appointment, bool save) =>
+        static string[] IntakeWalk(string appointment, bool save, params string[] history) =>
             new[] { "tap " + appointment, "tap Patient Intake", "tap Continue to next section", "pick Please Retired" }
-                .Concat(Enumerable.Repeat("tap Continue to next section", 6))
+                .Concat(Enumerable.Repeat("tap Continue to next section", 4)).Concat(history)
+                .Concat(Enumerable.Repeat("tap Continue to next section", 2))
                 .Concat(new[] { "tap I am Finished", "type 10 frontdesk", "type 11 Welcome123" })
                 .Concat(save ? new string[0] : new[] { "toggle 12" }).Concat(new[] { "tap Login" }).ToArray();
 
@@ -127,12 +128,18 @@ namespace ELLERA.Common.Tests
             using (var app = new AppSession())
             {
                 var run = app.Run(FrontDesk(new[] { "tap Select Provider", "tap Patel", "tap area" }
-                    .Concat(IntakeWalk("Jones, Timothy", false)).Concat(IntakeWalk("Smith, John", true)).ToArray()));
+                    .Concat(IntakeWalk("Jones, Timothy", false)).Concat(IntakeWalk("Smith, John", true, "toggle 9", "type 10 penicillin"))
+                    .Concat(IntakeWalk("Smith, John", true)).ToArray()));
                 var form = Nth(run, "tap Patient Intake", 0);
                 foreach (var text in new[] { "First Name (required)\": Timothy", "Street (required)\": 12 Oak Street", "(555) 201-3344", "07/02/2012", "{Please Select (required): Male}" })
                     Assert.True(form.Contains(text), text + "\n" + run);
                 Assert.Contains("Welcome Front Desk", run.Last);
+                Assert.Equal(new[] { "Smith, John" }, run.Last.Split('\n').Where(l => l.Contains("(icon_pi_complete.png)")).Select(l => l.Substring(l.LastIndexOf("| ") + 2)));
+                // reopened, the saved medical history answers come back and are saved again
+                var history = Nth(run, "tap Continue to next section", 18);
+                Assert.True(history.Contains("[9] <switch: on>") && history.Contains("Entry \"Please enter\": penicillin"), history);
                 var practice = app.Practice(AppSession.RiversideKey);
+                Assert.True((bool)practice["Intakes"]["SMIJO001"]["MedHistory"]["Questions"][0]["Answers"][0]["BoolAnswer"]);
                 Assert.Equal(new[] { "SMIJO001" }, ((JObject)practice["Intakes"]).Properties().Select(p => p.Name).ToArray());
                 Assert.Equal("Retired", (string)practice["Intakes"]["SMIJO001"]["EmploymentStatus"]);
                 Assert.True((bool)practice["Appointments"].Single(a => (int)a["Id"] == 8)["IntakeDone"]);

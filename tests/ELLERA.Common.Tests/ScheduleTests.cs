@@ -95,7 +95,7 @@ namespace ELLERA.Common.Tests
             using (var app = new AppSession())
             {
                 var run = app.Run(Riverside(Choose("Jones")).Concat(new[] { "tap Mary", "tap Lunch", "tap Nguyen" }).ToArray());
-                Has(run, run.After("tap Mary"), "Mary A Jones", "Follow-up", "Dr. Alan Reed - (555) 400-1000", "03/14/1975", "Springfield, IL 62701",
+                Has(run, run.After("tap Mary"), "Mary A Jones", "Follow-up", "Dr. Alan Reed - (555) 400-1000", "3/14/1975", "Springfield, IL 62701",
                     "Diabetes management", "BCBS01", "BCB123456789", "MCD0099", "1 | E11.9 | Type 2 diabetes mellitus", "3 | I10 |",
                     "Check A1c results. Discuss diet.");
                 var lunch = run.After("tap Lunch");

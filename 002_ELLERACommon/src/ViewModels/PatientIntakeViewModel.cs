@@ -89,7 +89,8 @@ namespace ELLERA.Common.ViewModels
                 LoadFailed(templateResult.ErrorMsg);
                 return;
             }
-            SelectedMedHistoryTemplate = string.IsNullOrEmpty(templateResult.Object) ? new MedHistoryTemplate()
+            SelectedMedHistoryTemplate = intake.MedHistory?.Questions?.Count > 0 ? intake.MedHistory
+                : string.IsNullOrEmpty(templateResult.Object) ? new MedHistoryTemplate()
                 : (MedHistoryTemplate)new XmlSerializer(typeof(MedHistoryTemplate)).Deserialize(new StringReader(templateResult.Object));
             MessagingCenter.Send<BaseViewModel>(this, "MedHistoryTemplateLoaded");
 
