@@ -187,10 +187,13 @@ namespace Emulator
         static bool Visible(VisualElement element)
         {
             for (Element e = element; e != null; e = e.Parent)
-                if (e is VisualElement ve && (!ve.IsVisible || ve.Opacity == 0))
+                if (e is VisualElement ve && !Shown(ve))
                     return false;
             return true;
         }
+
+        // Hidden, or made fully transparent, an element is not on the screen.
+        static bool Shown(VisualElement element) => element.IsVisible && element.Opacity > 0;
 
         // ---- touches ----
 
@@ -423,7 +426,7 @@ namespace Emulator
         {
             if (element is VisualElement ve)
             {
-                if (!ve.IsVisible || ve.Opacity == 0)
+                if (!Shown(ve))
                     return;
                 if (!ve.IsPlatformEnabled)
                     FormsAppCompatActivity.Enable(ve);

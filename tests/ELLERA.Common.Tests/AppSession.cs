@@ -112,6 +112,10 @@ namespace ELLERA.Common.Tests
         /// <summary>The last screen before quit.</summary>
         public string Last => Steps[Steps.Count - 2].Value;
 
+        /// <summary>The last text of each line of the last screen that shows the image (a schedule row's patient).</summary>
+        public IEnumerable<string> RowsWith(string image) =>
+            Last.Split('\n').Where(l => l.Contains("(" + image + ")")).Select(l => l.Substring(l.LastIndexOf("| ") + 2));
+
         public override string ToString() => Text + Errors;
     }
 }

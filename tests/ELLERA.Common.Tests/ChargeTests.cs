@@ -53,7 +53,7 @@ namespace ELLERA.Common.Tests
                 Assert.Equal(new[] { "99213//1/J06.9,R05/", "90686//1/J06.9,R05/", "//0//Rest and fluids" }, post["Details"].Select(Detail));
                 Assert.True((bool)Practice(app)["Appointments"].First(a => (int)a["Id"] == 2)["ChargesSent"]);
                 // the schedule ticks this row (and Brown's, sent before)
-                Assert.Equal(new[] { "Smith, John R", "Brown, William" }, run.Last.Split('\n').Where(l => l.Contains("(icon_bill_complete.png)")).Select(l => l.Substring(l.LastIndexOf("| ") + 2)));
+                Assert.Equal(new[] { "Smith, John R", "Brown, William" }, run.RowsWith("icon_bill_complete.png"));
             }
         }
 

@@ -134,7 +134,7 @@ namespace ELLERA.Common.Tests
                 foreach (var text in new[] { "First Name (required)\": Timothy", "Street (required)\": 12 Oak Street", "(555) 201-3344", "07/02/2012", "{Please Select (required): Male}" })
                     Assert.True(form.Contains(text), text + "\n" + run);
                 Assert.Contains("Welcome Front Desk", run.Last);
-                Assert.Equal(new[] { "Smith, John" }, run.Last.Split('\n').Where(l => l.Contains("(icon_pi_complete.png)")).Select(l => l.Substring(l.LastIndexOf("| ") + 2)));
+                Assert.Equal(new[] { "Smith, John" }, run.RowsWith("icon_pi_complete.png"));
                 // reopened, the saved medical history answers come back and are saved again
                 var history = Nth(run, "tap Continue to next section", 18);
                 Assert.True(history.Contains("[9] <switch: on>") && history.Contains("Entry \"Please enter\": penicillin"), history);
