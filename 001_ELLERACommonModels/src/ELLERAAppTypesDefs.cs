@@ -115,13 +115,13 @@ namespace ELLERA.Common.Models
                 string dur = string.Empty;
                 // Whole hours are taken by cutting the TotalHours text at the first '.'. For
                 // example, 90 minutes gives TotalHours 1.5, so dur is "1".
-                if (ts.TotalHours.ToString().IndexOf(".") > -1)
+                if (ts.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".") > -1)
                 {
-                    dur = ts.TotalHours.ToString().Substring(0, ts.TotalHours.ToString().IndexOf("."));
+                    dur = ts.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).Substring(0, ts.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf("."));
                 }
                 else
                 {
-                    dur = ts.TotalHours.ToString();
+                    dur = ts.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 }
                 // At an hour or more the result is hours plus minutes, with minutes dropped when
                 // zero. For example, 1.5 h gives "1 h 30 m" and 2 h gives "2 h ". Under an hour
@@ -370,6 +370,11 @@ namespace ELLERA.Common.Models
             }
 
             return false;
+        }
+
+        public override int GetHashCode()
+        {
+            return this.Id.GetHashCode() ^ this.StartDateTime.GetHashCode();
         }
 
         public static bool operator ==(AppointmentInfo x, AppointmentInfo y)
