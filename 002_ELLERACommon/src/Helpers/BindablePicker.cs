@@ -130,10 +130,9 @@ namespace ELLERA.Common.Helpers
                 }
                 else
                 {
-                    // This lookup works only when ItemsSource is an ObservableCollection of
-                    // PickerOption. For any other collection the cast gives null, the exception is
-                    // caught and SelectedItem keeps its old value.
-                    var itemsSource = this.ItemsSource as ObservableCollection<PickerOption>;
+                    // Looks up the PickerOption entries of ItemsSource in order, matching the rows
+                    // built in OnItemsSourceChanged.
+                    var itemsSource = this.ItemsSource.OfType<PickerOption>().ToList();
 
                     this.SelectedItem = itemsSource[this.SelectedIndex];
                 }
