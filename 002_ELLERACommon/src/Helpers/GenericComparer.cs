@@ -31,19 +31,19 @@ namespace ELLERA.Common.Helpers
         public int Compare(T x, T y)
         {
             // The property is found by reflection on every comparison, and its values must
-            // implement IComparable. A name that matches no property, or a null value in the
-            // operand whose CompareTo is called, throws. Descending order swaps the operands.
+            // implement IComparable. A name that matches no property throws; null values order
+            // before non-null values. Descending order swaps the operands.
             var property = typeof(T).GetProperty(sortColumn);
             var xValue = (IComparable)property.GetValue(x, null);
             var yValue = (IComparable)property.GetValue(y, null);
 
             if (sortingOrder == SortOrder.Ascending)
             {
-                return xValue.CompareTo(yValue);
+                return Comparer<IComparable>.Default.Compare(xValue, yValue);
             }
             else
             {
-                return yValue.CompareTo(xValue);
+                return Comparer<IComparable>.Default.Compare(yValue, xValue);
             }
         }
     }
