@@ -24,6 +24,9 @@ namespace Android.App
 
         public virtual bool IsInMultiWindowMode => false;
 
+        // The device never finishes its one activity; it only destroys it to recreate it.
+        public bool IsFinishing => false;
+
         // Runs at once on the UI thread, else queues it there (as Android does).
         public void RunOnUiThread(Action action)
         {
@@ -42,6 +45,10 @@ namespace Android.App
         }
 
         protected internal virtual void OnPause()
+        {
+        }
+
+        protected internal virtual void OnDestroy()
         {
         }
 
@@ -68,6 +75,8 @@ namespace Android.App
         public void CallActivityOnResume(Activity activity) => activity.OnResume();
 
         public void CallActivityOnPause(Activity activity) => activity.OnPause();
+
+        public void CallActivityOnDestroy(Activity activity) => activity.OnDestroy();
     }
 
     public class ActivityManager : Java.Lang.Object

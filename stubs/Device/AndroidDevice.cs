@@ -114,6 +114,7 @@ namespace Emulator
         void Recreate()
         {
             instrumentation.CallActivityOnPause(Activity);
+            instrumentation.CallActivityOnDestroy(Activity);
             Activity = new MobileApp.MainActivity();
             instrumentation.CallActivityOnCreate(Activity, new Bundle());
             instrumentation.CallActivityOnResume(Activity);

@@ -27,6 +27,8 @@ namespace MobileApp
 
         static ELLERA.Common.XFApp xfApp = null;
 
+        private System.Timers.ElapsedEventHandler _pinTimerElapsed;
+
         protected override void OnCreate(Bundle bundle)
         {
             ToolbarResource = Resource.Layout.Toolbar;
@@ -67,7 +69,7 @@ namespace MobileApp
 
             if (bundle == null)
             {
-                PinTimer.Elapsed += (s, e) =>
+                _pinTimerElapsed = (s, e) =>
                 {
                     this.RunOnUiThread(() =>
                     {
@@ -75,6 +77,7 @@ namespace MobileApp
                         LoadPinTimeoutSetting();
                     });
                 };
+                PinTimer.Elapsed += _pinTimerElapsed;
 
                 LoadPinTimeoutSetting();
                 MessagingCenter.Subscribe<GlobalSettings>(this, GlobalSettings.AutoLogoutSettingChanged, (gs) =>
@@ -145,6 +148,17 @@ namespace MobileApp
         {
             _IsInBackground = true;
             base.OnPause();
+        }
+
+        protected override void OnDestroy()
+        {
+            if (IsFinishing)
+            {
+                PinTimer.Elapsed -= _pinTimerElapsed;
+                MessagingCenter.Unsubscribe<GlobalSettings>(this, GlobalSettings.AutoLogoutSettingChanged);
+                MessagingCenter.Unsubscribe<MainActivity, Bundle>(this, "ReloadApp");
+            }
+            base.OnDestroy();
         }
 
         public override bool DispatchTouchEvent(MotionEvent ev)
