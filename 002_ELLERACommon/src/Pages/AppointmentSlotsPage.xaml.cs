@@ -479,6 +479,7 @@ namespace ELLERA.Common.Pages
 		{
 			base.OnAppearing();
 			await ((ELLERA.Common.ViewModels.WeekDayPickerViewModel)MyWeekDayPicker.BindingContext).SetupAsync();
+			MessagingCenter.Unsubscribe<ELLERA.Common.ViewModels.WeekDayPickerViewModel>(this, "IsCalendarSelectorVisibleChanged");
 			MessagingCenter.Subscribe<ELLERA.Common.ViewModels.WeekDayPickerViewModel>(this, "IsCalendarSelectorVisibleChanged", (o2)=>{
 																										                        cvCalendarSelectorView.SetCalendarStartDate(o2.SelectedDate);
 																										                    }
