@@ -168,6 +168,7 @@ namespace ELLERA.Common.Pages
                 MessagingCenter.Unsubscribe<BaseViewModel>(this, "UnsubscribeToEvents");
                 MessagingCenter.Unsubscribe<BaseViewModel, bool>(this, "IsPickerActiveChanged");
                 MessagingCenter.Unsubscribe<NavigationPage>(this, "ShowPinEntryIfUserIsLoggedIn");
+                MessagingCenter.Unsubscribe<ChargeReviewViewModel>(this, "CancelOnChargeReview");
             });
         }
 
