@@ -143,7 +143,7 @@ namespace ELLERA.Common.Pages
             // newly added element validations
             string rhs = e.NewTextValue.Substring(e.NewTextValue.Length - 1, 1);
             char theKeyPress = Char.Parse(rhs);
-            bool isDigit = Char.IsLetterOrDigit(theKeyPress);
+            bool isDigit = Char.IsLetterOrDigit(theKeyPress) || (theKeyPress == '-' && (newCount == 10 || newCount == 15));
             if (isDigit == false)
             {
                 if (string.IsNullOrEmpty(e.OldTextValue) == false)
