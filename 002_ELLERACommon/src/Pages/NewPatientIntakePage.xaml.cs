@@ -139,22 +139,7 @@ namespace ELLERA.Common.Pages
             lblPrimaryInsuranceQuestion.Text = "Do you have a health insurance plan?  Tap the switch to answer.  ON means yes.";
             lblSecondaryInsuranceQuestion.Text = "Do you have another insurance provider?  Tap the switch to answer.  ON means yes.";
 
-            MessagingCenter.Subscribe<BaseViewModel>(this, "MedHistoryTemplateLoaded", (sender) =>
-            {
-                BuildMedHistoryInformation();
-                vwMedHistoryView.Children.Clear();
-                vwMedHistoryView.Children.Add(spMedHistoryInformation);
-            });
-            MessagingCenter.Subscribe<BaseViewModel>(this, "PracticeFormListLoaded", (sender) =>
-            {
-                BuildFormInformation();
-                vwFormsView.Children.Clear();
-                vwFormsView.Children.Add(spFormInformation);
-            });
-            MessagingCenter.Subscribe<BaseViewModel, string>(this, "DisplayLoadError", (sender, arg) =>
-            {
-                DisplayLoadError(arg);
-            });
+            SubscribeToLoadMessages();
             currentPatientIntakeSection = PatientIntakeSection.Demographics;
 
             View practiceFormView = new PatientIntakePracticeFormView(ViewModel as PatientIntakeViewModel);
@@ -200,11 +185,34 @@ namespace ELLERA.Common.Pages
                 );
         }
 
+        // The page stops listening when it disappears, so it listens again when it reappears.
+        void SubscribeToLoadMessages()
+        {
+            MessagingCenter.Subscribe<BaseViewModel>(this, "MedHistoryTemplateLoaded", (sender) =>
+            {
+                BuildMedHistoryInformation();
+                vwMedHistoryView.Children.Clear();
+                vwMedHistoryView.Children.Add(spMedHistoryInformation);
+            });
+            MessagingCenter.Subscribe<BaseViewModel>(this, "PracticeFormListLoaded", (sender) =>
+            {
+                BuildFormInformation();
+                vwFormsView.Children.Clear();
+                vwFormsView.Children.Add(spFormInformation);
+            });
+            MessagingCenter.Subscribe<BaseViewModel, string>(this, "DisplayLoadError", (sender, arg) =>
+            {
+                DisplayLoadError(arg);
+            });
+        }
+
         protected async override void OnAppearing()
         {
             base.OnAppearing();
             PatientIntakeViewModel viewModel = ViewModel as PatientIntakeViewModel;
             viewModel.EnableOverlay();
+            if (Loaded)
+                SubscribeToLoadMessages();
             if (!Loaded)
             {
                 Loaded = true;

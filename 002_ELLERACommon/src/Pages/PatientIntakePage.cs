@@ -88,18 +88,7 @@ namespace ELLERA.Common.Pages
             autoCapitalizeSetting = GlobalSettings.Singleton.GetAppSetting(GlobalSettings.AutoCapitalizeSettingKeyName,
                                     GlobalSettings.DefaultAutoCapitalizeValue);
 
-            MessagingCenter.Subscribe<BaseViewModel>(this, "MedHistoryTemplateLoaded", (sender) =>
-            {
-                BuildMedHistoryInformation();
-            });
-            MessagingCenter.Subscribe<BaseViewModel>(this, "PracticeFormListLoaded", (sender) =>
-            {
-                BuildFormInformation();
-            });
-            MessagingCenter.Subscribe<BaseViewModel, string>(this, "DisplayLoadError", (sender, arg) =>
-            {
-                DisplayLoadError(arg);
-            });
+            SubscribeToLoadMessages();
 
             BackgroundColor = ELLERA.Common.Helpers.Color.PatientIntakeBackground.ToFormsColor();
 
@@ -199,12 +188,32 @@ namespace ELLERA.Common.Pages
 
         bool Loaded = false;
 
+        // The page stops listening when it disappears, so it listens again when it reappears.
+        void SubscribeToLoadMessages()
+        {
+            MessagingCenter.Subscribe<BaseViewModel>(this, "MedHistoryTemplateLoaded", (sender) =>
+            {
+                BuildMedHistoryInformation();
+            });
+            MessagingCenter.Subscribe<BaseViewModel>(this, "PracticeFormListLoaded", (sender) =>
+            {
+                BuildFormInformation();
+            });
+            MessagingCenter.Subscribe<BaseViewModel, string>(this, "DisplayLoadError", (sender, arg) =>
+            {
+                DisplayLoadError(arg);
+            });
+        }
+
         protected async override void OnAppearing()
         {
             base.OnAppearing();
 
             PatientIntakeViewModel viewModel = ViewModel as PatientIntakeViewModel;
             viewModel.EnableOverlay();
+
+            if (Loaded)
+                SubscribeToLoadMessages();
 
             if (!Loaded)
             {
