@@ -108,6 +108,7 @@ namespace Pluto.Core
             {
                 MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
                 var md5Result = md5.ComputeHash(this._cipherKey);
+                md5.Clear();
                 TripleDESCryptoServiceProvider pdc = new TripleDESCryptoServiceProvider();
                 pdc.Key = md5Result;
                 pdc.Mode = CipherMode.ECB;
@@ -115,6 +116,8 @@ namespace Pluto.Core
                 ICryptoTransform decryptor = pdc.CreateDecryptor();
                 var decryptedBytes = Convert.FromBase64String(toDecrypt);
                 byte[] result = decryptor.TransformFinalBlock(decryptedBytes, 0, decryptedBytes.Length);
+                decryptor.Dispose();
+                pdc.Clear();
                 decryptedOutput = Encoding.UTF8.GetString(result);
             }
 
