@@ -288,12 +288,13 @@ namespace Pluto.Core
                 }
                 else
                 {
-                    host.APIKey = s_cipherProvider.Encrypt(host.APIKey);
-                    host.PracticeName = s_cipherProvider.Encrypt(host.PracticeName);
-                    host.CurrentHost = s_cipherProvider.Encrypt(host.CurrentHost);
-                    host.MobileHost = s_cipherProvider.Encrypt(host.MobileHost);
-                    host.WiFiHost = s_cipherProvider.Encrypt(host.WiFiHost);
-                    this.Insert(host);
+                    var row = new APIHost() { Port = host.Port };
+                    row.APIKey = s_cipherProvider.Encrypt(host.APIKey);
+                    row.PracticeName = s_cipherProvider.Encrypt(host.PracticeName);
+                    row.CurrentHost = s_cipherProvider.Encrypt(host.CurrentHost);
+                    row.MobileHost = s_cipherProvider.Encrypt(host.MobileHost);
+                    row.WiFiHost = s_cipherProvider.Encrypt(host.WiFiHost);
+                    this.Insert(row);
                 }
             }
         }
