@@ -122,6 +122,9 @@ namespace ELLERA.Common.Services
 			{
 				if (ConnectSem != null)
 				{
+					if (Sock != null)
+						Sock.Close();
+
 					ConnectSem.Dispose();
 					CloseSem.Dispose();
 					ConnectLock.Dispose();
@@ -282,12 +285,16 @@ namespace ELLERA.Common.Services
 						// The same request object is reused for every ping, so it takes a fresh Id
 						// each time. SendReceiveAsync throws when an Id is still in
 						// PendingRequests.
-						pingReq.AllocNewId();
-						var res2 = await SendReceiveAsync(pingReq);
-						// A failed or timed-out ping closes the socket. The next call through Try
-						// then reconnects and logs in again.
-						if (res2.Type != "OK")
-							await CloseAsync("ping failed");
+						try
+						{
+							pingReq.AllocNewId();
+							var res2 = await SendReceiveAsync(pingReq);
+							// A failed or timed-out ping closes the socket. The next call through Try
+							// then reconnects and logs in again.
+							if (res2.Type != "OK")
+								await CloseAsync("ping failed");
+						}
+						catch { }
 					};
 				}
 
@@ -535,6 +542,8 @@ namespace ELLERA.Common.Services
 						}
 					}
 
+					if (res == null)
+						return FhMessage.MakeError(-1, "P", "CONNECTION", "{0}", "The connection to the server was lost");
 					return res;
 				}
 			}
