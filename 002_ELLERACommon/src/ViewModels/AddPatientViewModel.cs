@@ -85,7 +85,7 @@ namespace ELLERA.Common.ViewModels
                 IsViewModelBusy = false;
                 return;
             }
-            patientInfo.DOB = Convert.ToDateTime(dob);
+            patientInfo.DOB = Convert.ToDateTime(dob, System.Globalization.CultureInfo.InvariantCulture);
 
             // HomePhone
             var homePhone = HomePhone;
@@ -469,7 +469,7 @@ namespace ELLERA.Common.ViewModels
         }
 
         public static string SelectedGenderIndexPropertyName = "SelectedGenderIndex";
-        private int selectedGenderIndex;
+        private int selectedGenderIndex = -1;
 
         public int SelectedGenderIndex
         {
@@ -481,8 +481,8 @@ namespace ELLERA.Common.ViewModels
                     return;
                 }
                 SetProperty(ref selectedGenderIndex, value, SelectedGenderIndexPropertyName);
-                if (selectedGenderIndex > 0)
-                    Gender = GenderOptions[selectedGenderIndex - 1];
+                if (selectedGenderIndex >= 0)
+                    Gender = GenderOptions[selectedGenderIndex + 1];
             }
         }
 
