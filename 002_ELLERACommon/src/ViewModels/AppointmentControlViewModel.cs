@@ -15,6 +15,7 @@ namespace ELLERA.Common.ViewModels
 
         // this private variable is not directly exposed so it can be set without affecting the PropertyChanged event 
         DateTime currentMonth;
+        bool reloadPending;
         public DayViewModel OneDayViewModel;
 
         #region Public Properties
@@ -73,7 +74,7 @@ namespace ELLERA.Common.ViewModels
         {
             get
             {
-                return SelectedDate.ToLongDateString().Replace(SelectedDate.DayOfWeek.ToString() + ", ", "");
+                return SelectedDate.ToLongDateString().Replace(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.GetDayName(SelectedDate.DayOfWeek) + ", ", "");
             }
         }
 
@@ -826,8 +827,12 @@ namespace ELLERA.Common.ViewModels
         private async Task LoadAppointmentsIntoModelAsync()
         {
             if (IsViewModelBusy)
+            {
+                reloadPending = true;
                 return;
+            }
             IsViewModelBusy = true;
+            reloadPending = false;
 
             this.Models.Clear();
             OnPropertyChanged("Models");
@@ -857,6 +862,9 @@ namespace ELLERA.Common.ViewModels
             IsViewModelBusy = false;
             OnPropertyChanged("Models");
             MessagingCenter.Send((BaseViewModel)this, "Models Loaded");
+
+            if (reloadPending)
+                await LoadAppointmentsIntoModelAsync();
         }
 
         private void LoadAppointmentsIntoView()
