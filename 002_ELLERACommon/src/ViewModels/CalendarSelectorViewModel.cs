@@ -66,6 +66,7 @@ namespace ELLERA.Common.ViewModels
             this.SelectedDate = startDate;
             this.StartMonthDate = new DateTime(startDate.Year, startDate.Month, 1);
             this.EndMonthDate = this.StartMonthDate.AddMonths(1);
+            this.currentMonth = this.StartMonthDate;
 
             MessagingCenter.Subscribe<BaseViewModel>(this, "LoginComplete", (o) =>
             {
