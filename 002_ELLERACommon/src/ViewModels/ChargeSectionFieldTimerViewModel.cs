@@ -18,8 +18,11 @@ namespace ELLERA.Common.ViewModels
             _timer = new Timer(1000);
             _timer.Elapsed += (sender, e) =>
             {
-                _duration = _duration.Add(new TimeSpan(0, 0, 1));
-                Code = _duration.ToString(@"hh\:mm\:ss");
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    _duration = _duration.Add(new TimeSpan(0, 0, 1));
+                    Code = _duration.ToString(@"hh\:mm\:ss");
+                });
             };
             _timer.Start();
         }
