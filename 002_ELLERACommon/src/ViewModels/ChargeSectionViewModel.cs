@@ -336,6 +336,7 @@ public class ChargeSectionViewModel : BaseViewModel
         if (this.ChargeSectionFields != null && this.SelectedChargeSectionField != null)
         {
             this.ChargeSectionFields.Remove(this.SelectedChargeSectionField);
+            this.SelectedChargeSectionField = null;
         }
     }
 
