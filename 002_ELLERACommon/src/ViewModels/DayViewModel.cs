@@ -158,7 +158,7 @@ namespace ELLERA.Common.ViewModels
         #region Properties
         public const string ListViewBackgroundColorPropertyName = "ListViewBackgroundColor";
         Color listViewBackgroundColor = Helpers.Color.LightGreyBackground.ToFormsColor();
-        private Color ListViewBackgroundColor
+        public Color ListViewBackgroundColor
         {
             get { return listViewBackgroundColor; }
             set { SetProperty(ref listViewBackgroundColor, value, DayViewModel.ListViewBackgroundColorPropertyName); }
