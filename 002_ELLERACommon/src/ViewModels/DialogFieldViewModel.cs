@@ -22,7 +22,7 @@ namespace ELLERA.Common.ViewModels
             get
             {
                 if (Type == DialogFieldType.PickerText)
-                    return SelectedOption.Description;
+                    return SelectedOption?.Description;
                 else if (Type == DialogFieldType.DateTime)
                 {
                     return (internalDate.Add(internalTime)).ToString();
