@@ -178,13 +178,14 @@ namespace ELLERA.Common.Tests
                     .Concat(AppSession.Login(AppSession.HilltopKey, AppSession.HilltopCode, "hilltop", "Hilltop#1")).Concat(new[] {
                     "tap Select Provider", "tap Hill, Grace", "tap (area)", "tap Smith, John R", "tap Add Charges", "answer OK", "show loaded", "tap 7", "show case", "answer OK",
                     "tap 15", "tap MultiLink Item", "show multilink", "answer OK", "tap Back", "tap nav_icon_settings.png", "show editor", "answer OK",
-                    "tap Settings", "toggle 8", "show pull" }).ToArray());
+                    "tap Settings", "toggle 8", "show pull", "answer OK" }).ToArray());
                 Assert.Contains("The active template 'Flu Clinic' was not found on the server.  The Default template will be loaded instead.", run.After("tap Add Charges"), Exact);
                 Assert.Contains("Default | ▼", run.After("show loaded"), Exact);
                 Assert.Contains("Case selection is only available with Medisoft version 24 or higher.", run.After("show case"), Exact);
                 Assert.Contains("only available in Medisoft version 25 or higher.", run.After("show multilink"), Exact);
                 Assert.Contains("The active template 'Flu Clinic' was not found on the server.", run.After("show editor"), Exact);
                 Assert.Contains("Pull Diagnosis is only available in Medisoft version 25 or higher.", run.After("show pull"), Exact);
+                Assert.Contains("[8] <switch: off>", run.Last, Exact);   // refused, so not turned on
             }
         }
 

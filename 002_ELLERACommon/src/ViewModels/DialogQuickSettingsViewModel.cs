@@ -124,13 +124,17 @@ namespace ELLERA.Common.ViewModels
                     if (HomePageViewModel.Field_System == SystemEnum.Medisoft && HomePageViewModel.Field_CoreVersion.Major < 25)
                     {
                         MessageBoxAsync("Upgrade Required", "Pull Diagnosis is only available in Medisoft version 25 or higher.","OK");
+                        value = false;
                     }
                     else if (HomePageViewModel.Field_System == SystemEnum.Lytec && HomePageViewModel.Field_CoreVersion.Major < 2021)
                     {
                         MessageBoxAsync("Upgrade Required", "Pull Diagnosis is only available in Lytec version 2021 or higher.", "OK");
+                        value = false;
                     }
                 }
-                SetProperty(ref pullDiagnosis, value);
+                // A refused switch is turned back off on the screen too.
+                if (!SetProperty(ref pullDiagnosis, value))
+                    OnPropertyChanged();
 
             }
         }
