@@ -195,6 +195,11 @@ namespace ELLERA.Common.ViewModels
                     }
                     IsViewModelBusy = false;
                 }
+                else
+                {
+                    await UnlockAppointment();
+                    IsViewModelBusy = false;
+                }
 
             };
 
