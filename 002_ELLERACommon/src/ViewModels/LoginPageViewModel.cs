@@ -42,6 +42,7 @@ namespace ELLERA.Common.ViewModels
         public string _Field_UserApiCode = null;
         private string _Field_AppVersion = string.Empty;
         private string _Field_ServiceVersion = string.Empty;
+        private int _ServiceVersionRequest;
 
         #endregion
 
@@ -258,20 +259,34 @@ namespace ELLERA.Common.ViewModels
         /// <summary>
         /// Link to external Service
         /// </summary>
-        public void LoadServiceVersion(int SelectedPractice)
+        public async void LoadServiceVersion(int SelectedPractice)
         {
             //load the host version to test the connection
             if (SelectedPractice >= 0)
             {
                 string SystemApiKey = this.SavedPracticesInDB[SelectedPractice].APIKey;
-                DataServiceResult<string> result = Task.Run(async () =>
+                int request = ++_ServiceVersionRequest;
+                this.Field_ServiceVersion = string.Empty;
+                DataServiceResult<string> result = null;
+                try
                 {
-                    return await XFApp.dsProvider.GetHostVersionAsync(SystemApiKey);
-                }).Result;
+                    result = await XFApp.dsProvider.GetHostVersionAsync(SystemApiKey);
+                }
+                catch (Exception)
+                {
+                    result = null;
+                }
 
-                if (result.IsOK)
+                if (request != _ServiceVersionRequest)
+                    return;
+
+                if (result != null && result.IsOK)
                 {
                     this.Field_ServiceVersion = result.Object;
+                }
+                else
+                {
+                    this.Field_ServiceVersion = string.Empty;
                 }
             }
         }

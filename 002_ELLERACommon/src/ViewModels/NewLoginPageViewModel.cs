@@ -127,8 +127,8 @@ namespace ELLERA.Common.ViewModels
             }
             // Values outside 0..Count-1 are ignored, and so is any value while the list is still
             // null, and the previous index is kept. For example, with three saved practices,
-            // setting 3 or -1 changes nothing. A valid value fetches that practice's service
-            // version before the change is announced.
+            // setting 3 or -1 changes nothing. A valid value starts fetching that practice's
+            // service version, which shows when it arrives.
             set
             {
                 if (SavedPracticesInDB != null)
@@ -239,6 +239,7 @@ namespace ELLERA.Common.ViewModels
         }
 
         private string _Field_ServiceVersion = string.Empty;
+        private int _ServiceVersionRequest;
         public string Field_ServiceVersion
         {
             get { return this._Field_ServiceVersion; }
@@ -255,25 +256,22 @@ namespace ELLERA.Common.ViewModels
         }
         /// <summary>
         /// Only rejects negative indexes; the upper bound is left to callers, and the
-        /// SelectedPracticeIndex setter checks it. The lookup runs on the thread pool and this
-        /// method waits for its result before returning. On a failed result, Field_ServiceVersion
-        /// keeps its previous text.
+        /// SelectedPracticeIndex setter checks it. The lookup is awaited, so the page stays
+        /// responsive, and only the answer for the latest selection is shown. On a failed result,
+        /// Field_ServiceVersion is cleared.
         /// </summary>
-        public void LoadServiceVersion(int SelectedPractice)
+        public async void LoadServiceVersion(int SelectedPractice)
         {
             if (SelectedPractice >= 0)
             {
                 string SystemApiKey = SavedPracticesInDB[SelectedPractice].APIKey;
+                int request = ++_ServiceVersionRequest;
 
-                DataServiceResult<string> res = Task.Run(async () =>
-                {
-                    var r = await XFApp.dsProvider.GetHostVersionAsync(SystemApiKey);
-                    return r;
-                }).Result;
-                if (res.IsOK)
-                {
-                    Field_ServiceVersion = res.Object;
-                }
+                DataServiceResult<string> res = await XFApp.dsProvider.GetHostVersionAsync(SystemApiKey);
+                if (request != _ServiceVersionRequest)
+                    return;
+
+                Field_ServiceVersion = res.IsOK ? res.Object : string.Empty;
             }
         }
 
