@@ -424,6 +424,11 @@ namespace ELLERA.Common.ViewModels
             // delete the current practice host
             GlobalSettings.Singleton.DeleteSavedPractice(practice.APIKey);
 
+            // nothing is selected until the user picks again
+            _SelectedPracticeIndex = -1;
+            Button_IsDeleteEnabled = false;
+            OnPropertyChanged("SelectedPracticeIndex");
+
             // force reload of picker without a selection
             ClearAndReleadPracticePicker(false);
 
