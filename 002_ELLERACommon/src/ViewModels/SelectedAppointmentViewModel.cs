@@ -1225,6 +1225,11 @@ namespace ELLERA.Common.ViewModels
 
                                 PageModel.IsViewModelBusy = false;
                             }
+                            else
+                            {
+                                await UnlockAppointment();
+                                PageModel.IsViewModelBusy = false;
+                            }
                         }
                     }
 
@@ -1931,7 +1936,7 @@ namespace ELLERA.Common.ViewModels
                     }
                 }
 
-                if (patientDetail.Patient.DOB.ToShortDateString() == "1/1/0001")
+                if (patientDetail.Patient.DOB.Date == DateTime.MinValue.Date)
                 {
                     DOB = "";
                 }
@@ -2069,9 +2074,9 @@ namespace ELLERA.Common.ViewModels
 
             string hourVal = string.Empty;
 
-            if (apptDuration.TotalHours.ToString().IndexOf(".") > -1)
+            if (apptDuration.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".") > -1)
             {
-                hourVal = apptDuration.TotalHours.ToString().Substring(0, apptDuration.TotalHours.ToString().IndexOf("."));
+                hourVal = apptDuration.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).Substring(0, apptDuration.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf("."));
             }
             else
             {
