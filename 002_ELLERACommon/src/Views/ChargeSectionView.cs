@@ -22,6 +22,7 @@ namespace ELLERA.Common.Views {
         internal Button MoveBackwardButton;
         internal Button MoveForwardButton;
         internal Button RemoveButton;
+        private System.Collections.Specialized.INotifyCollectionChanged _observedItemsSource;
 
         public ChargeSectionView(bool isSettingMode) {
             _isSettingMode = isSettingMode;
@@ -140,13 +141,12 @@ namespace ELLERA.Common.Views {
             FieldsListView.SetBinding(MultiSelectListView.ItemTappedCommandProperty, "ChargeSectionFieldTappedCommand");
             FieldsListView.PropertyChanged += (o1, e1) => {
                 if (e1.PropertyName == "ItemsSource") {
-                    if (FieldsListView.ItemsSource is System.Collections.Specialized.INotifyCollectionChanged observable) {
-                        observable.CollectionChanged += (o, e) => {
-                            InvalidateLayout();
-                            if (Parent != null) {
-                                ((WrapLayout)Parent).OnItemsSourceChanged();
-                            }
-                        };
+                    if (_observedItemsSource != null) {
+                        _observedItemsSource.CollectionChanged -= OnFieldsCollectionChanged;
+                    }
+                    _observedItemsSource = FieldsListView.ItemsSource as System.Collections.Specialized.INotifyCollectionChanged;
+                    if (_observedItemsSource != null) {
+                        _observedItemsSource.CollectionChanged += OnFieldsCollectionChanged;
                     }
                 }
             };
@@ -155,6 +155,13 @@ namespace ELLERA.Common.Views {
             }
             
             MainLayout.Children.Add(FieldsListView);
+        }
+
+        private void OnFieldsCollectionChanged(object o, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) {
+            InvalidateLayout();
+            if (Parent != null) {
+                ((WrapLayout)Parent).OnItemsSourceChanged();
+            }
         }
 
         void InitializeHeaderLabel() {
