@@ -26,7 +26,7 @@ namespace ELLERA.Common.Views
 
 		internal Button OkButton;
 
-		public static BindableProperty ItemCountProperty = BindableProperty.Create<DialogSimpleListView, int>((Expression<Func<DialogSimpleListView, int>>)((DialogSimpleListView o) => o.ItemCount), 1, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate<int>)null, (BindableProperty.BindingPropertyChangedDelegate<int>)OnItemCountChanged, (BindableProperty.BindingPropertyChangingDelegate<int>)null, (BindableProperty.CoerceValueDelegate<int>)null, (BindableProperty.CreateDefaultValueDelegate<DialogSimpleListView, int>)null);
+		public static BindableProperty ItemCountProperty = BindableProperty.Create<DialogSimpleListView, int>((Expression<Func<DialogSimpleListView, int>>)((DialogSimpleListView o) => o.ItemCount), 5, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate<int>)null, (BindableProperty.BindingPropertyChangedDelegate<int>)OnItemCountChanged, (BindableProperty.BindingPropertyChangingDelegate<int>)null, (BindableProperty.CoerceValueDelegate<int>)null, (BindableProperty.CreateDefaultValueDelegate<DialogSimpleListView, int>)null);
 
 		public int ItemCount
 		{
