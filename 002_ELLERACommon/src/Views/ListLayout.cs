@@ -57,6 +57,8 @@ namespace ELLERA.Common.Views
 
 		void OnItemSourceChanged()
 		{
+			Children.Clear();
+
 			if (ItemSource == null)
 				return;
 
