@@ -100,10 +100,9 @@ namespace ELLERA.Common.Views
             // OnItemTapped, and runs no command.
             if (e.SelectedItem != null)
             {
-                // CanExecute receives the whole event args, while Execute receives only the
-                // selected item. A command's check therefore sees a different parameter than its
-                // action.
-                if (ItemSelectedCommand != null && ItemSelectedCommand.CanExecute(e))
+                // CanExecute and Execute both receive only the selected item. A command's check
+                // therefore sees the same parameter as its action.
+                if (ItemSelectedCommand != null && ItemSelectedCommand.CanExecute(e.SelectedItem))
                 {
                     ItemSelectedCommand.Execute(e.SelectedItem);
                 }
@@ -114,7 +113,7 @@ namespace ELLERA.Common.Views
         {
             if (e.Item != null)
             {
-                if (ItemTappedCommand != null && ItemTappedCommand.CanExecute(e))
+                if (ItemTappedCommand != null && ItemTappedCommand.CanExecute(e.Item))
                 {
                     // The selection is reset only after the command runs. If the command is unset
                     // or CanExecute returns false, the tapped row stays selected.
