@@ -234,6 +234,7 @@ namespace ELLERA.Common.Views
                         new RowDefinition { Height = GridLength.Auto },
                         new RowDefinition { Height = GridLength.Auto },
                         new RowDefinition { Height = GridLength.Auto },
+                        new RowDefinition { Height = GridLength.Auto },
                     },
                     //COLUMN DEFINITION
                     ColumnDefinitions =
