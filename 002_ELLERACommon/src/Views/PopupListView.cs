@@ -35,7 +35,7 @@ namespace ELLERA.Common.Views
             string titleString = (new T()).GetType().ToString();
             if (titleString.Contains("Info"))
             {
-                titleString = titleString.Substring(0, titleString.IndexOf("Info") + 1) + "s";
+                titleString = titleString.Substring(0, titleString.IndexOf("Info")) + "s";
             }
 
             var pleaseWaitLabel = new Label
