@@ -596,7 +596,7 @@ namespace ELLERA.Common.Views
 
                 Label labelIsSelectedStatus = new Label { WidthRequest = 20, TextColor = Xamarin.Forms.Color.Blue, FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)), VerticalOptions = LayoutOptions.Center };
                 labelIsSelectedStatus.SetBinding(Label.TextProperty, "IsSelectedStatus");
-                grid.Children.Add(labelIsSelectedStatus, 2, 0);
+                grid.Children.Add(labelIsSelectedStatus, 3, 0);
 
                 ViewCell viewCell = new ViewCell
                 {
