@@ -179,7 +179,7 @@ namespace ELLERA.Common.Views
                 {
                     View = rowContent,
                     AltRowBackgroundColor = ELLERA.Common.Helpers.Color.GridAltRowBackground.ToFormsColor(),
-                    BackgroundColor = this.BackgroundColor = ELLERA.Common.Helpers.Color.SearchBackground.ToFormsColor(),
+                    BackgroundColor = ELLERA.Common.Helpers.Color.SearchBackground.ToFormsColor(),
                     ShowSeparator = false
                 };
                 return cell;
