@@ -213,6 +213,11 @@ namespace ELLERA.Common.ViewModels
                                 IsViewModelBusy = false;
                             }
                         }
+                        else
+                        {
+                            await UnlockAppointment();
+                            IsViewModelBusy = false;
+                        }
                     }
                 }
             }
