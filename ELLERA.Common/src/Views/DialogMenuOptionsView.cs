@@ -24,7 +24,7 @@ namespace ELLERA.Common.Views
 		public DialogMenuOptionsView(string viewModelName)
 			: base(viewModelName)
 		{
-			((BindableObject)this).SetBinding(VisualElement.IsVisibleProperty, (BindingBase)new Binding(GetPropertyName("IsDialogVisible"), BindingMode.Default, (IValueConverter)null, (object)null, (string)null, (object)null));
+			SetBinding(VisualElement.IsVisibleProperty, new Binding(GetPropertyName("IsDialogVisible"), BindingMode.Default));
 			LoadContentStack();
 		}
 
@@ -36,7 +36,7 @@ namespace ELLERA.Common.Views
 				// Setting the list's SelectedItem, rather than a view-model property, is what
 				// routes the tap: the two-way SelectedItem binding pushes this new PickerOption
 				// (ID "99", empty Description) to the view model.
-				ItemsListView.SelectedItem = (object)new PickerOption
+				ItemsListView.SelectedItem = new PickerOption
 				{
 					ID = "99",
 					Description = ""
@@ -48,7 +48,7 @@ namespace ELLERA.Common.Views
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.FillAndExpand
 			};
-			((View)(object)MenuBackgroundStackLayout).GestureRecognizers.Add((IGestureRecognizer)(object)tapGestureRecognizer);
+			MenuBackgroundStackLayout.GestureRecognizers.Add(tapGestureRecognizer);
 			// The size is fixed at 125 by 200, so with RowHeight 48 about four rows show before
 			// the list scrolls.
 			ItemsListView = new ListView
@@ -70,7 +70,7 @@ namespace ELLERA.Common.Views
 				})
 			};
 			ItemsListView.SetBinding(ItemsView<Cell>.ItemsSourceProperty, GetPropertyName("Items"));
-			((BindableObject)ItemsListView).SetBinding(ListView.SelectedItemProperty, (BindingBase)new Binding(GetPropertyName("SelectedItem"), BindingMode.TwoWay, (IValueConverter)null, (object)null, (string)null, (object)null));
+			ItemsListView.SetBinding(ListView.SelectedItemProperty, new Binding(GetPropertyName("SelectedItem"), BindingMode.TwoWay));
 			MainContentStackLayout = new StackLayout
 			{
 				BackgroundColor = Color.White,
@@ -78,7 +78,7 @@ namespace ELLERA.Common.Views
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.Start
 			};
-			((Layout<View>)(object)MainContentStackLayout).Children.Add((View)(object)ItemsListView);
+			MainContentStackLayout.Children.Add(ItemsListView);
 			MainContentFrame = new Xamarin.Forms.Frame
 			{
 				OutlineColor = Color.Gray,
@@ -88,14 +88,14 @@ namespace ELLERA.Common.Views
 				HorizontalOptions = LayoutOptions.End,
 				VerticalOptions = LayoutOptions.Start
 			};
-			((ContentView)(object)MainContentFrame).Content = (View)(object)MainContentStackLayout;
+			MainContentFrame.Content = MainContentStackLayout;
 			// Both children share the grid's single cell. The dim layer is added first, so the
 			// frame is drawn over it and only taps landing outside the frame reach the layer's
 			// recognizer.
 			Grid content = new Grid();
-			content.Children.Add((View)(object)MenuBackgroundStackLayout);
-			content.Children.Add((View)(object)MainContentFrame);
-			((ContentView)this).Content = (View)(object)content;
+			content.Children.Add(MenuBackgroundStackLayout);
+			content.Children.Add(MainContentFrame);
+			Content = content;
 		}
 	}
 }

@@ -33,7 +33,7 @@ namespace ELLERA.Common.Views
 				TextColor = Color.Black
 			};
 			titleLabel.SetBinding(Label.TextProperty, GetPropertyName("SectionTitle"));
-			toolbar.AddToobarView((View)(object)titleLabel, LRCPosition.Left);
+			toolbar.AddToobarView(titleLabel, LRCPosition.Left);
 			Button moveUpButton = new Button
 			{
 				Font = Font.SystemFontOfSize(NamedSize.Medium, FontAttributes.None),
@@ -57,14 +57,14 @@ namespace ELLERA.Common.Views
 			};
 			moveDownButton.SetBinding(Button.CommandProperty, GetPropertyName("MoveDownCommand"));
 			// Up is added before down, so both land on the right side in that order.
-			toolbar.AddToobarView((View)(object)moveUpButton, LRCPosition.Right);
-			toolbar.AddToobarView((View)(object)moveDownButton, LRCPosition.Right);
-			ContentStack.Children.Add((View)(object)toolbar);
+			toolbar.AddToobarView(moveUpButton, LRCPosition.Right);
+			toolbar.AddToobarView(moveDownButton, LRCPosition.Right);
+			ContentStack.Children.Add(toolbar);
 			// The list is 350 units tall on any non-phone idiom and 200 on a phone, which at 48
 			// per row shows about seven rows versus four.
 			ListView itemsListView = new ListView
 			{
-				HeightRequest = (double)((Device.Idiom != TargetIdiom.Phone) ? 350 : 200),
+				HeightRequest = (Device.Idiom != TargetIdiom.Phone) ? 350 : 200,
 				BackgroundColor = Color.White,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.FillAndExpand,
@@ -72,8 +72,8 @@ namespace ELLERA.Common.Views
 			};
 			((ItemsView<Cell>)itemsListView).ItemTemplate = CreateTemplate();
 			itemsListView.SetBinding(ItemsView<Cell>.ItemsSourceProperty, GetPropertyName("Items"));
-			((BindableObject)itemsListView).SetBinding(ListView.SelectedItemProperty, (BindingBase)new Binding(GetPropertyName("SelectedItem"), BindingMode.TwoWay, (IValueConverter)null, (object)null, (string)null, (object)null));
-			ContentStack.Children.Add((View)(object)itemsListView);
+			itemsListView.SetBinding(ListView.SelectedItemProperty, new Binding(GetPropertyName("SelectedItem"), BindingMode.TwoWay));
+			ContentStack.Children.Add(itemsListView);
 		}
 
 		public DataTemplate CreateTemplate()
@@ -104,7 +104,7 @@ namespace ELLERA.Common.Views
 					Width = GridLength.Auto
 				});
 				// Columns are spaced 5 apart off phones and 3 apart on phones.
-				grid.ColumnSpacing = (double)((Device.Idiom != TargetIdiom.Phone) ? 5 : 3);
+				grid.ColumnSpacing = (Device.Idiom != TargetIdiom.Phone) ? 5 : 3;
 				grid.RowSpacing = 1.0;
 				grid.Padding = (Thickness)5.0;
 				// The row background is bound to each item's BkColor property.
@@ -116,7 +116,7 @@ namespace ELLERA.Common.Views
 					VerticalOptions = LayoutOptions.Center
 				};
 				displayTextLabel.SetBinding(Label.TextProperty, "DisplayText");
-				grid.Children.Add((View)(object)displayTextLabel, 0, 0);
+				grid.Children.Add(displayTextLabel, 0, 0);
 				Label codeLabel = new Label
 				{
 					XAlign = TextAlignment.Start,
@@ -124,7 +124,7 @@ namespace ELLERA.Common.Views
 					VerticalOptions = LayoutOptions.Center
 				};
 				codeLabel.SetBinding(Label.TextProperty, "Code");
-				grid.Children.Add((View)(object)codeLabel, 1, 0);
+				grid.Children.Add(codeLabel, 1, 0);
 				Image checkmarkImage = new Image
 				{
 					Source = Device.OnPlatform<ImageSource>(ImageSource.FromFile("checkmark_blue.png"), ImageSource.FromFile("checkmark_blue.png"), ImageSource.FromFile("checkmark_blue.png")),
@@ -133,10 +133,10 @@ namespace ELLERA.Common.Views
 				};
 				// The checkmark shows only while the item's IsSelected is true.
 				checkmarkImage.SetBinding(VisualElement.IsVisibleProperty, "IsSelected");
-				grid.Children.Add((View)(object)checkmarkImage, 2, 0);
+				grid.Children.Add(checkmarkImage, 2, 0);
 				return new ViewCell
 				{
-					View = (View)(object)grid
+					View = grid
 				};
 			});
 			return template;

@@ -26,7 +26,7 @@ namespace ELLERA.Common.Views
 
 		internal Button OkButton;
 
-		public static BindableProperty ItemCountProperty = BindableProperty.Create<DialogSimpleListView, int>((Expression<Func<DialogSimpleListView, int>>)((DialogSimpleListView o) => o.ItemCount), 5, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate<int>)null, (BindableProperty.BindingPropertyChangedDelegate<int>)OnItemCountChanged, (BindableProperty.BindingPropertyChangingDelegate<int>)null, (BindableProperty.CoerceValueDelegate<int>)null, (BindableProperty.CreateDefaultValueDelegate<DialogSimpleListView, int>)null);
+		public static BindableProperty ItemCountProperty = BindableProperty.Create<DialogSimpleListView, int>(o => o.ItemCount, 5, BindingMode.OneWay, propertyChanged: OnItemCountChanged);
 
 		public int ItemCount
 		{
@@ -36,7 +36,7 @@ namespace ELLERA.Common.Views
 			}
 			set
 			{
-				SetValue(ItemCountProperty, (object)value);
+				SetValue(ItemCountProperty, value);
 			}
 		}
 
@@ -52,7 +52,7 @@ namespace ELLERA.Common.Views
 		/// </summary>
 		private void InitializeComponent()
 		{
-			((BindableObject)this).SetBinding(VisualElement.IsVisibleProperty, (BindingBase)new Binding(GetPropertyName("IsDialogVisible"), BindingMode.Default, (IValueConverter)null, (object)null, (string)null, (object)null));
+			SetBinding(VisualElement.IsVisibleProperty, new Binding(GetPropertyName("IsDialogVisible"), BindingMode.Default));
 			FacilityBackgroundStackLayout = new StackLayout
 			{
 				BackgroundColor = Color.FromRgba(0.0, 0.0, 0.0, 0.4),
@@ -78,7 +78,7 @@ namespace ELLERA.Common.Views
 				})
 			};
 			ItemsListView.SetBinding(ItemsView<Cell>.ItemsSourceProperty, GetPropertyName("Items"));
-			((BindableObject)ItemsListView).SetBinding(ListView.SelectedItemProperty, (BindingBase)new Binding(GetPropertyName("SelectedItem"), BindingMode.TwoWay, (IValueConverter)null, (object)null, (string)null, (object)null));
+			ItemsListView.SetBinding(ListView.SelectedItemProperty, new Binding(GetPropertyName("SelectedItem"), BindingMode.TwoWay));
 			MainContentStackLayout = new StackLayout
 			{
 				BackgroundColor = Color.White,
@@ -99,24 +99,24 @@ namespace ELLERA.Common.Views
 				Text = "Cancel"
 			};
 			CancelButton.SetBinding(Button.CommandProperty, GetPropertyName("CancelCommand"));
-			((VisualElement)CancelButton).WidthRequest = 90.0;
-			ActionToolbar.AddToobarView((View)(object)CancelButton, LRCPosition.Left);
+			CancelButton.WidthRequest = 90.0;
+			ActionToolbar.AddToobarView(CancelButton, LRCPosition.Left);
 			Label titleLabel = new Label
 			{
 				XAlign = TextAlignment.Center,
 				YAlign = TextAlignment.Center
 			};
 			titleLabel.SetBinding(Label.TextProperty, GetPropertyName("Title"));
-			ActionToolbar.AddToobarView((View)(object)titleLabel, LRCPosition.Center);
+			ActionToolbar.AddToobarView(titleLabel, LRCPosition.Center);
 			OkButton = new Button
 			{
 				Text = "Done"
 			};
 			OkButton.SetBinding(Button.CommandProperty, GetPropertyName("DoneCommand"));
 			OkButton.IsVisible = false;
-			ActionToolbar.AddToobarView((View)(object)OkButton, LRCPosition.Right);
-			((Layout<View>)(object)MainContentStackLayout).Children.Add((View)(object)ActionToolbar);
-			((Layout<View>)(object)MainContentStackLayout).Children.Add((View)(object)ItemsListView);
+			ActionToolbar.AddToobarView(OkButton, LRCPosition.Right);
+			MainContentStackLayout.Children.Add(ActionToolbar);
+			MainContentStackLayout.Children.Add(ItemsListView);
 			MainContentFrame = new Frame
 			{
 				OutlineColor = Color.Gray,
@@ -128,10 +128,10 @@ namespace ELLERA.Common.Views
 				HorizontalOptions = LayoutOptions.CenterAndExpand,
 				VerticalOptions = LayoutOptions.CenterAndExpand
 			};
-			((ContentView)(object)MainContentFrame).Content = (View)(object)MainContentStackLayout;
-			((Layout<View>)(object)FacilityBackgroundStackLayout).Children.Add((View)(object)MainContentFrame);
-			((ContentView)this).Content = (View)(object)FacilityBackgroundStackLayout;
-			((BindableObject)this).SetBinding(ItemCountProperty, (BindingBase)new Binding(GetPropertyName("ItemCount"), BindingMode.TwoWay, (IValueConverter)null, (object)null, (string)null, (object)null));
+			MainContentFrame.Content = MainContentStackLayout;
+			FacilityBackgroundStackLayout.Children.Add(MainContentFrame);
+			Content = FacilityBackgroundStackLayout;
+			SetBinding(ItemCountProperty, new Binding(GetPropertyName("ItemCount"), BindingMode.TwoWay));
 		}
 
 		private static void OnItemCountChanged(BindableObject bindable, int oldvalue, int newvalue)
@@ -145,9 +145,9 @@ namespace ELLERA.Common.Views
 			{
 				newvalue = 5;
 			}
-			((VisualElement)dialogSimpleListView.MainContentStackLayout).HeightRequest = (double)(48 * newvalue + 48);
-			((VisualElement)dialogSimpleListView.MainContentFrame).HeightRequest = (double)(48 * newvalue + 48);
-			((VisualElement)dialogSimpleListView.ItemsListView).HeightRequest = (double)(48 * newvalue);
+			dialogSimpleListView.MainContentStackLayout.HeightRequest = 48 * newvalue + 48;
+			dialogSimpleListView.MainContentFrame.HeightRequest = 48 * newvalue + 48;
+			dialogSimpleListView.ItemsListView.HeightRequest = 48 * newvalue;
 			dialogSimpleListView.ForceLayout();
 		}
 	}
