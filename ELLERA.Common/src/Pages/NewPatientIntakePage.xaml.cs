@@ -213,7 +213,7 @@ namespace ELLERA.Common.Pages
             viewModel.EnableOverlay();
             if (Loaded)
                 SubscribeToLoadMessages();
-            if (!Loaded)
+            else
             {
                 Loaded = true;
                 await (ViewModel as PatientIntakeViewModel).SetupAsync();

@@ -214,8 +214,7 @@ namespace ELLERA.Common.Pages
 
             if (Loaded)
                 SubscribeToLoadMessages();
-
-            if (!Loaded)
+            else
             {
                 Loaded = true;
                 await ((PatientIntakeViewModel)ViewModel).SetupAsync();
