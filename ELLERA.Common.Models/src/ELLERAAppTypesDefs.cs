@@ -115,13 +115,14 @@ namespace ELLERA.Common.Models
                 string dur = string.Empty;
                 // Whole hours are taken by cutting the TotalHours text at the first '.'. For
                 // example, 90 minutes gives TotalHours 1.5, so dur is "1".
-                if (ts.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".") > -1)
+                string totalHours = ts.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                if (totalHours.IndexOf(".") > -1)
                 {
-                    dur = ts.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).Substring(0, ts.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf("."));
+                    dur = totalHours.Substring(0, totalHours.IndexOf("."));
                 }
                 else
                 {
-                    dur = ts.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    dur = totalHours;
                 }
                 // At an hour or more the result is hours plus minutes, with minutes dropped when
                 // zero. For example, 1.5 h gives "1 h 30 m" and 2 h gives "2 h ". Under an hour

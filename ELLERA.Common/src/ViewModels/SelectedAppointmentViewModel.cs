@@ -2074,13 +2074,14 @@ namespace ELLERA.Common.ViewModels
 
             string hourVal = string.Empty;
 
-            if (apptDuration.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf(".") > -1)
+            string totalHours = apptDuration.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            if (totalHours.IndexOf(".") > -1)
             {
-                hourVal = apptDuration.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).Substring(0, apptDuration.TotalHours.ToString(System.Globalization.CultureInfo.InvariantCulture).IndexOf("."));
+                hourVal = totalHours.Substring(0, totalHours.IndexOf("."));
             }
             else
             {
-                hourVal = apptDuration.TotalHours.ToString();
+                hourVal = totalHours;
             }
 
             if (apptDuration.TotalHours < 1)
