@@ -274,7 +274,6 @@ namespace ELLERA.Common.ViewModels
                 }
                 catch (Exception)
                 {
-                    result = null;
                 }
 
                 if (request != _ServiceVersionRequest)
@@ -283,10 +282,6 @@ namespace ELLERA.Common.ViewModels
                 if (result != null && result.IsOK)
                 {
                     this.Field_ServiceVersion = result.Object;
-                }
-                else
-                {
-                    this.Field_ServiceVersion = string.Empty;
                 }
             }
         }
