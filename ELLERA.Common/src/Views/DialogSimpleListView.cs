@@ -5,7 +5,6 @@
  * changes.
  */
 using System;
-using System.Linq.Expressions;
 using Xamarin.Forms;
 
 namespace ELLERA.Common.Views
