@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -26,14 +27,24 @@ namespace ELLERA.Common.Tests
         public readonly Server.PracticeServer Server = new Server.PracticeServer();
         public readonly string Home = Path.Combine(Path.GetTempPath(), "ellera-test-" + Guid.NewGuid().ToString("N"));
 
-        public AppSession()
+        /// <param name="changeSeed">a change to the server's seed data for this run, or null</param>
+        public AppSession(Action<JObject> changeSeed = null)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            Server.Start(port);
             Directory.CreateDirectory(Path.Combine(Home, "Documents"));
+            string seedPath = null;
+            if (changeSeed != null)
+            {
+                JObject seed;
+                using (var reader = new JsonTextReader(File.OpenText(global::Server.PracticeServer.DefaultSeedPath)) { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal })
+                    seed = JObject.Load(reader);
+                changeSeed(seed);
+                File.WriteAllText(seedPath = Path.Combine(Home, "seed.json"), seed.ToString());
+            }
+            Server.Start(port, seedPath);
         }
 
         /// <summary>What the server stores for the practice now.</summary>

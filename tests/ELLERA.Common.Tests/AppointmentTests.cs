@@ -85,13 +85,16 @@ namespace ELLERA.Common.Tests
         [Fact]
         public void TheCaseIsPickedAmongClosedOnesOrCleared()
         {
-            using (var app = new AppSession())
+            // a case of John Smith's that the server can't read, so the search for his cases fails
+            using (var app = new AppSession(seed => ((JArray)seed["Practices"][0]["Patients"].Single(p => (string)p["Info"]["ChartId"] == "SMIJO000")["Cases"]).Add("unreadable")))
             {
                 var run = app.Run(Riverside("tap Mary Ann Jones", "tap EDIT", "tap 8", "show open", "toggle 20", "tap Knee", "tap Save",
-                                            "tap John Robert Smith", "tap EDIT", "tap 10", "tap Save"));
+                                            "tap John Robert Smith", "tap EDIT", "answer OK", "tap 8", "tap 19", "tap 10", "tap Save"));
                 Assert.True(run.After("show open").Contains("1 | Diabetes management", Exact) && !run.After("show open").Contains("Knee", Exact), run.ToString());
                 Assert.Contains("2 | Knee injury 2022 | Yes", run.After("toggle 20"), Exact);
                 Assert.Contains("Knee injury 2022 (disabled)", run.After("tap Knee"), Exact);
+                Assert.True(run.After("tap EDIT").Contains("Unable to cast", Exact) && !run.Text.Contains("\n! ", Exact) && run.After("answer OK").Contains("Entry \"Please select\": 4 ", Exact)
+                    && run.After("tap 8").Contains("Show Closed Cases", Exact), run.ToString());
                 Assert.Equal(2, (int?)Appt(app, AppSession.RiversideKey, 1)["CaseNumber"]);
                 Assert.Equal(JTokenType.Null, Appt(app, AppSession.RiversideKey, 2)["CaseNumber"].Type);
             }

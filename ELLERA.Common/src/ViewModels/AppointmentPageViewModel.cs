@@ -1273,6 +1273,8 @@ namespace ELLERA.Common.ViewModels
                     {
                         this.AlertExceptionMessage = getCasesResult.ErrorMsg;
                         MessagingCenter.Send<BaseViewModel>(this, "DisplayExceptionAlert");
+                        _cases = new ObservableCollection<CaseInfo>();
+                        return;
                     }
                     else
                     {
