@@ -103,7 +103,13 @@ namespace ELLERA.Common.Tests
         [Fact]
         public void AResourceBasedPracticeBooksChangesAndDeletesByResource()
         {
-            using (var app = new AppSession())
+            // Noah Taylor's appointment is kept under a case of his
+            using (var app = new AppSession(seed =>
+            {
+                var lakeside = seed["Practices"][1];
+                lakeside["Patients"][1]["Cases"] = lakeside["Patients"][0]["Cases"].DeepClone();
+                lakeside["Appointments"][1]["CaseNumber"] = 1;
+            }))
             {
                 var run = app.Run(Lakeside("tap 8:45a", "tap ADD", "type 5 Taylor", "tap Taylor, Olivia", "type 8 120", "type 8 0", "type 10 75", "pick 15 Yellow", "tap 18", "tap #FF8000", "tap Done", "tap Save",
                                            "tap Noah Taylor", "tap EDIT", "type 8 1", "pick 12 Okafor, Ade", "tap Save",
@@ -117,7 +123,7 @@ namespace ELLERA.Common.Tests
                 Assert.Equal((255, 128, 0, 255, 255, 0), ((int)added["AppointmentColor"]["Red"], (int)added["AppointmentColor"]["Green"], (int)added["AppointmentColor"]["Blue"],
                     (int)added["AppointmentTextColor"]["Red"], (int)added["AppointmentTextColor"]["Green"], (int)added["AppointmentTextColor"]["Blue"]));
                 var moved = appts.Single(a => (int)a["Id"] == 2);
-                Assert.Equal(("OKAF", "RES1", Today(9, 50)), ((string)moved["ProviderCode"], (string)moved["ResourceId"], (DateTime)moved["EndDateTime"]));
+                Assert.Equal(("OKAF", "RES1", Today(9, 50), 1), ((string)moved["ProviderCode"], (string)moved["ResourceId"], (DateTime)moved["EndDateTime"], (int?)moved["CaseNumber"]));
                 Assert.DoesNotContain(appts, a => (int)a["Id"] == 1);
             }
         }

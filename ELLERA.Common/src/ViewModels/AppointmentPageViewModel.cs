@@ -170,7 +170,7 @@ namespace ELLERA.Common.ViewModels
                                 this.Appointment = serverAppt;
                                 this.OriginalAppointment = this.Appointment.Clone();
                                 this.SelectedPatientInfo = this.Appointment.Patient;
-                                this.SelectedCaseInfo = this.Appointment.SelectedCase;
+                                this.SelectedCaseInfo = this.OriginalAppointment.SelectedCase;
                                 this.AppointmentDate = this.Appointment.StartDateTime;
                                 this.AppointmentTime = this.Appointment.StartDateTime.TimeOfDay;
                                 this.SelectedProvider = ProviderList.FirstOrDefault(p => p.UserId == Appointment.ProviderCode);
@@ -979,7 +979,7 @@ namespace ELLERA.Common.ViewModels
             this.OriginalAppointment = this.Appointment.Clone();
             this.Sys = SystemEnumConverter.ApiKeyToSystemEnum(XFApp.dsProvider.GetApiKey());
             this.SelectedPatientInfo = this.Appointment.Patient;
-            this.SelectedCaseInfo = this.Appointment.SelectedCase;
+            this.SelectedCaseInfo = this.OriginalAppointment.SelectedCase;
             maxMinutes = this.Sys == SystemEnum.PM ? 60 : 720;
             // Hook up commands and ask for data
 
