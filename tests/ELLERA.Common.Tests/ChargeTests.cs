@@ -120,7 +120,7 @@ namespace ELLERA.Common.Tests
             using (var app = new AppSession())
             {
                 var run = app.Run(Editor("tap Add Section", "type 5 Flu Season", "toggle 6", "tap Done", "tap 60", "tap Procedure", "type Enter vaccine",
-                    "tap search_icon.png", "tap Influenza", "tap Done", "tap 60", "tap Canned Text", "type 5 Bring shot record", "tap Done",
+                    "tap search_icon.png", "tap Influenza", "tap Done", "tap 60", "tap Canned Text", "type 5 Bring shot record", "tap Done", "tap 63",
                     "pick 7 New Patient", "tap Save As", "type 5 Flu Clinic", "tap Done", "show saved", "tap Back",
                     "tap Select Provider", "tap Jones, Emily", "tap (area)", "tap Garcia, Lucia M", "tap Add Charges"));
                 Assert.Contains("Flu Clinic | ▼", run.After("show saved"), Exact);
@@ -130,7 +130,7 @@ namespace ELLERA.Common.Tests
                 var stored = Practice(app);
                 Assert.Equal("Flu Clinic", (string)stored["TemplateReasons"]["NEW"]);
                 var xml = (string)stored["Templates"]["Flu Clinic"];
-                Assert.True(Regex.IsMatch(xml, "<Title>Flu Season</Title>.*<AllowEditDuringChargeEntry>true</AllowEditDuringChargeEntry>.*<Code>90686</Code>.*Bring shot record", RegexOptions.Singleline), xml);
+                Assert.True(Regex.IsMatch(xml, "<Title>Flu Season</Title>.*<AllowEditDuringChargeEntry>true</AllowEditDuringChargeEntry>.*<Code>90686</Code>.*Bring shot record.*<Title>Notes</Title>", RegexOptions.Singleline), xml);
                 Assert.DoesNotContain("Flu Season", (string)stored["Templates"]["Default"], Exact);
             }
         }
