@@ -82,17 +82,17 @@ namespace ELLERA.Common.Tests
         {
             using (var app = new AppSession())
             {
-                // A patient found by search has no appointment, so no provider; the review deletes the diagnosis, then the units.
+                // A patient found by search has no appointment, so no provider; the review deletes the diagnosis, then the units; modifier 1 keeps two letters, upper-cased.
                 var run = app.Run(true, Home("tap Find Patient", "type 5 Smith", "tap search_icon.png", "tap Smith, John | 11/30/1980 | (555) 333-1000",
                     "tap Add Charges", "tap low complexity", "tap 16", "tap J06.9", "tap Submit", "tap 25", "tap 22", "tap Submit", "show refused", "answer OK",
-                    "tap Cancel", "tap Submit", "tap 3", "tap Jones, Emily", "tap 22", "show review", "tap Submit"));
+                    "tap Cancel", "tap Submit", "tap 3", "tap Jones, Emily", "tap 22", "type 9 gt5", "show review", "tap Submit"));
                 var refused = run.After("show refused");
                 Assert.True(refused.Contains("<alert: Error>", Exact) && refused.Contains("No provider is selected.\nProcedure 99203 has no diagnosis.", Exact), run.ToString());
                 Assert.True(!run.After("show review").Contains("Units", Exact) && run.Last.Contains("Find Patient", Exact), run.ToString());
 
                 var post = (JObject)Assert.Single(Posted(app));
                 Assert.Equal(new object[] { 0, "SMIJO000", "JON" }, new object[] { (int)post["AppointmentId"], (string)post["ChartID"], (string)post["ProviderID"] });
-                Assert.Equal(new[] { "99203//1/J06.9/" }, post["Details"].Select(Detail));
+                Assert.Equal(new[] { "99203/GT/1/J06.9/" }, post["Details"].Select(Detail));
             }
         }
 
