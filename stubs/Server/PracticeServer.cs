@@ -21,6 +21,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using FhirHose;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Server
@@ -37,6 +38,13 @@ namespace Server
 		public string StagingUrl { get { return "wss://127.0.0.1:" + Port + "/staging/mobile"; } }
 
 		public static string DefaultSeedPath { get { return Path.Combine(AppContext.BaseDirectory, "seed.json"); } }
+
+		/// <summary>Reads a seed file as the store keeps it: dates stay text, numbers with a point are decimals.</summary>
+		public static JObject ReadSeed(string seedPath)
+		{
+			using (var reader = new JsonTextReader(new StreamReader(seedPath)) { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal })
+				return JObject.Load(reader);
+		}
 
 		/// <summary>
 		/// Loads the seed (the default one beside the program when seedPath is null) and starts

@@ -16,7 +16,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using FhirHose;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Server
@@ -53,8 +52,7 @@ namespace Server
 		public PracticeStore(string seedPath, JObject urls)
 		{
 			Urls = urls;
-			using (var reader = new JsonTextReader(new StreamReader(seedPath)) { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal })
-				Root = JObject.Load(reader);
+			Root = PracticeServer.ReadSeed(seedPath);
 			foreach (JObject p in Root["Practices"])
 			{
 				// what a practice doesn't list itself it takes from PracticeDefaults

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -38,9 +37,7 @@ namespace ELLERA.Common.Tests
             string seedPath = null;
             if (changeSeed != null)
             {
-                JObject seed;
-                using (var reader = new JsonTextReader(File.OpenText(global::Server.PracticeServer.DefaultSeedPath)) { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal })
-                    seed = JObject.Load(reader);
+                var seed = global::Server.PracticeServer.ReadSeed(global::Server.PracticeServer.DefaultSeedPath);
                 changeSeed(seed);
                 File.WriteAllText(seedPath = Path.Combine(Home, "seed.json"), seed.ToString());
             }
